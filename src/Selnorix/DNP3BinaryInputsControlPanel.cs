@@ -37,6 +37,7 @@ namespace Selnorix
             dgv.Dock = DockStyle.Fill;
             dgv.AutoGenerateColumns = false;
             dgv.DataSource = bs;
+            dgv.AllowUserToAddRows = false;
 
             DataGridViewTextBoxColumn IdCol = new DataGridViewTextBoxColumn();
             IdCol.HeaderText = "ID";

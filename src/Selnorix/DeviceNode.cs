@@ -5,6 +5,6 @@ namespace Selnorix {
     /// Device node whose main view is shown as a tab page.
     /// </summary>
     abstract class DeviceNode : SelnorixNode {
-        public abstract TabPage MainPanel { get; }
+        public abstract override TabPage MainPanel { get; }
     }
 }

@@ -13,8 +13,6 @@ using System.Drawing;
 using System.ComponentModel;
 
 using Protocols.DNP3;
-using Protocols.ModbusAscii;
-using Protocols.ModbusRTU;
 using Protocols;
 using Protocols.ModbusTcp;
 
@@ -651,7 +649,6 @@ namespace Selnorix
 
 
         CommChannel channel;
-        Dnp3Analyzer dnp3Analyzer; //some parsing context associated with this monitor
 
         //---- c'tor -----------------------------------------
         public LineMonitorTab(CommChannel physicalChannel, DisplayOptions displayOptions)

@@ -5,8 +5,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Xml;
-using Selnorix.Protocols;
-using Selnorix.Protocols.DNP3;
 
 namespace Selnorix
 {

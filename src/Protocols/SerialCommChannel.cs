@@ -1,9 +1,8 @@
 using System;
 using System.Threading;
 using System.IO.Ports;
-using Selnorix.Protocols;
 
-namespace Selnorix.Protocols
+namespace Protocols
 {
     /// <summary>
     /// An abstraction of a serial port.
@@ -121,15 +120,15 @@ namespace Selnorix.Protocols
         }
 
         /// <summary>
-        /// One-shot quiet-period handler. It reads everything buffered as one batch, stamped with
-        /// the time the burst began, then ends the burst.
+        /// One-shot quiet-period handler. It reads everything buffered as one batch, then ends the
+        /// burst.
         /// </summary>
         private void TimeOut(object dummy) {
             timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
             byte[] buffer = new byte[port.BytesToRead];
             port.Read(buffer, 0, buffer.Length);
-            base.raiseDataReceivedEvent(buffer, received_time);
+            base.raiseDataReceivedEvent(buffer);
 
             buffering = false;
         }
@@ -175,7 +174,7 @@ namespace Selnorix.Protocols
                 if (char_timeout == 0) {
                     byte[] buffer = new byte[port.BytesToRead];
                     port.Read(buffer, 0, buffer.Length);
-                    base.raiseDataReceivedEvent(buffer, received_time);
+                    base.raiseDataReceivedEvent(buffer);
                 } else if (char_timeout > 0) {
                     buffering = true;
                     timer.Change(char_timeout, System.Threading.Timeout.Infinite);
@@ -207,14 +206,14 @@ namespace Selnorix.Protocols
                     return false;
                 }
                 // Raised only after a successful write, and with only the written slice.
-                base.raiseDataTransmittedEvent(buffer, offset, count, DateTime.Now);
+                base.raiseDataTransmittedEvent(buffer, offset, count);
             }
             return true;
         }
         /// <summary>
         /// Disposes the serial port by closing it.
         /// </summary>
-        public override void Dispose()
+        public void Dispose()
         {
             // Closes the port before releasing it.
             Disconnect();
