@@ -31,9 +31,11 @@ namespace Selnorix.UI
             dataGridView.AllowUserToAddRows = false;
 
             addPointButton = new Button();
+            addPointButton.AutoSize = true;
             addPointButton.Text = "Add Point";
 
             removePoimtButton = new Button();
+            removePoimtButton.AutoSize = true;
             removePoimtButton.Text = "Remove Point";
 
             tlp.Controls.Add(dataGridView, 0, 0);
