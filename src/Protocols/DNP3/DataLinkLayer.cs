@@ -300,7 +300,6 @@ namespace Protocols.DNP3
                         // block. Example: 20 bytes are read as 16+CRC and then 4+CRC.
                         if (crc_byte_count == 16)   // If User Data Block is Complete
                         {
-                            crc_byte_count = 0;
                             state = STATE_WAIT_DATA_CRC1;
                         }
                         if (user_data_bytes_left == 0)

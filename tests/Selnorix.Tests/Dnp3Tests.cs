@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
+using Protocols;
+using Protocols.DNP3;
+using Xunit;
+
+namespace Selnorix.Tests
+{
+    public class Dnp3Tests
+    {
+        static readonly byte[] ReadClass0 = { 0xC0, 0x01, 0x3C, 0x01, 0x06 };
+
+        [Fact]
+        public void ServerOnTcpIpChannelAnswersMaster()
+        {
+            using (SelnorixMainForm form = new SelnorixMainForm())
+            {
+                form.Show();
+                TreeView tree = Ui.Field<TreeView>(form, "selnorixTreeView");
+                Ui.Call(form, "addTcpIpChannelMenuItem_Click", null, EventArgs.Empty);
+                TreeNode channelNode = tree.Nodes[0].Nodes[0];
+                TcpIpCommChannelController channelController = (TcpIpCommChannelController)channelNode.Tag;
+
+                channelNode.ContextMenuStrip.Items[1].PerformClick(); // Add DNP3 Server
+                TreeNode serverNode = channelNode.Nodes[0];
+                Assert.Equal("DNP3 Server", serverNode.Text);
+                DNP3ServerController serverController = (DNP3ServerController)serverNode.Tag;
+                DNP3ServerMainPanel serverPanel = (DNP3ServerMainPanel)serverController.MainPanel;
+                Assert.Same(Ui.Field<TabControl>(channelController, "innerTabControl"), serverPanel.Parent);
+                Server server = serverController.Server;
+
+                tree.SelectedNode = serverNode;
+                Ui.Field<TextBox>(serverController.PropertiesPanel, "addrTextBox").Text = "4";
+                Assert.Equal(4, server.Addr);
+                for (int i = 0; i < 2; i++) Ui.Call(Ui.Field<object>(serverPanel, "binpanel"), "addButton_Click", null, EventArgs.Empty);
+                Ui.Call(Ui.Field<object>(serverPanel, "ainpanel"), "addPointButton_Click", null, EventArgs.Empty);
+                server.BinaryInputsMap[0].State = 1;
+                server.AnalogInputs16Map[0].Value = 1000;
+
+                tree.SelectedNode = channelNode;
+                int port = Ui.FreePort();
+                Ui.Field<TextBox>(channelController.PropertiesPanel, "tcpPortTextBox").Text = port.ToString();
+                Ui.Field<Button>(channelController.PropertiesPanel, "connectButton").PerformClick();
+
+                using (TcpClient master = new TcpClient(channelController.Channel.LocalIpAddress, port))
+                {
+                    NetworkStream stream = master.GetStream();
+                    Assert.Equal(Dnp3Master.Frame(Dnp3Master.Ack, 3, 4), Ui.Exchange(stream, Dnp3Master.Frame(Dnp3Master.ResetLink, 4, 3)));
+                    Assert.Equal(Dnp3Master.Frame(Dnp3Master.Response, 3, 4,
+                            0xC0, 0xC0, 0x81, 0x80, 0x00,           // transport, control, response, IIN: Restart
+                            0x01, 0x02, 0x00, 0x00, 0x01, 0x81, 0x01, // binary inputs 0..1 with status
+                            0x1E, 0x02, 0x00, 0x00, 0x00, 0x01, 0xE8, 0x03), // 16-bit analog input 0: 1000
+                        Ui.Exchange(stream, Dnp3Master.Request(4, ReadClass0)));
+                }
+            }
+        }
+    }
+
+    public class Dnp3LayerTests
+    {
+        static readonly byte[] Twenty = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 };
+
+        [Fact]
+        public void CrcMatchesDnp3CheckValue()
+        {
+            byte[] check = Encoding.ASCII.GetBytes("123456789");
+            // CRC-16/DNP of "123456789" is 0xEA82; the value comes byte-swapped, as it is sent.
+            Assert.Equal(0x82EA, CrcCalculator.crc(check));
+            Assert.Equal(0x82EA, CrcCalculator.crc(Encoding.ASCII.GetBytes("xx123456789"), 2, 9));
+        }
+
+        [Fact]
+        public void DataLinkLayerDeliversOnlyGoodFramesForItsAddress()
+        {
+            RecordingChannel channel = new RecordingChannel();
+            DataLinkLayer link = new DataLinkLayer(4, channel);
+            List<byte[]> delivered = new List<byte[]>();
+            link.MessageReceivedEvent += (s, e) => delivered.Add(e.Message);
+
+            byte[] good = Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, Twenty);
+            channel.Receive(good);
+            Assert.Equal(Twenty, Assert.Single(delivered));
+
+            byte[] badCrc = (byte[])good.Clone();
+            badCrc[good.Length - 1] ^= 0xFF;
+            channel.Receive(badCrc);
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 5, 3, Twenty));
+            Assert.Single(delivered);
+
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.ResetLink, 4, 3));
+            byte[] confirmed = Dnp3Master.Frame(0xF3, 4, 3, 7); // User Data/CONFIRM, FCV, FCB 1
+            channel.Receive(confirmed);
+            channel.Receive(confirmed); // the repeat is dropped
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.TestLink, 4, 3)); // FCB 0, the next one
+            byte[] ack = Dnp3Master.Frame(Dnp3Master.Ack, 3, 4);
+            Assert.Equal(new[] { ack, ack, ack }, channel.Sent);
+            Assert.Equal(new byte[] { 7 }, delivered[1]);
+            Assert.Equal(2, delivered.Count);
+        }
+
+        [Fact]
+        public void DataLinkLayerSendsUserDataInBlocksOf16WithCrcs()
+        {
+            RecordingChannel channel = new RecordingChannel();
+            new DataLinkLayer(4, channel).send(Twenty, 0, Twenty.Length, 3, false);
+
+            byte[] frame = Assert.Single(channel.Sent);
+            Assert.Equal(10 + 16 + 2 + 4 + 2, frame.Length);
+            Assert.Equal(Dnp3Master.Frame(Dnp3Master.Response, 3, 4, Twenty), frame);
+        }
+
+        [Fact]
+        public void TransportLayerJoinsTwoSegments()
+        {
+            RecordingChannel channel = new RecordingChannel();
+            TransportLayer transport = new TransportLayer(4, channel);
+            byte[] message = null;
+            transport.DataReceivedFromTransportLayerEvent += (s, e) => message = e.Data;
+
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x40, 1, 2, 3)); // FIR, sequence 0
+            Assert.Null(message);
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x81, 4, 5)); // FIN, sequence 1
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, message);
+        }
+
+        [Fact]
+        public void ApplicationLayerReadsRanges()
+        {
+            byte[] response = { 0xC0, 0x81, 0x00, 0x00,
+                0x01, 0x02, 0x00, 0x02, 0x03, 0x81, 0x01,              // binary inputs 2..3, 8-bit range
+                0x1E, 0x02, 0x01, 0x10, 0x02, 0x10, 0x02, 0x01, 0xE8, 0x03 }; // analog input 528, 16-bit range
+
+            ApplicationMessage message = ApplicationLayer.Process(response, 0, response.Length);
+
+            Assert.Equal(ApplFunctionCodes.Response, message.fc);
+            BinaryInput[] binaries = (BinaryInput[])message.objects[0].Data;
+            Assert.Equal(new uint[] { 2, 3 }, new[] { binaries[0].ID, binaries[1].ID });
+            Assert.Equal(new[] { 1, 0 }, new[] { binaries[0].State, binaries[1].State });
+            AnalogInput16 analog = Assert.Single((AnalogInput16[])message.objects[1].Data);
+            Assert.Equal(528u, analog.ID);
+            Assert.Equal(1000, analog.Value);
+        }
+
+        [Theory]
+        [InlineData(new byte[] { 0xC0, 0x81, 0x00, 0x00, 0x01, 0x02, 0x00, 0x00, 0x03, 0x81 })] // 4 points, 1 octet
+        [InlineData(new byte[] { 0xC0, 0x01, 0x3C, 0x01, 0x17 })] // qualifier 0x17 is not read
+        public void ApplicationLayerRejectsMalformedMessages(byte[] message)
+        {
+            Assert.Throws<ParsingException>(() => ApplicationLayer.Process(message, 0, message.Length));
+        }
+    }
+
+    public class Dnp3ServerRuleTests
+    {
+        readonly RecordingChannel channel = new RecordingChannel();
+        readonly Server server;
+
+        public Dnp3ServerRuleTests()
+        {
+            server = new Server(4, channel);
+            server.BinaryInputsMap.Add(new BinaryInput(0, "", false, EventClasses.Class1));
+            server.BinaryInputsMap.Add(new BinaryInput(1, "", false, EventClasses.Class0));
+        }
+
+        byte[] Ask(params byte[] application)
+        {
+            channel.Sent.Clear();
+            channel.Receive(Dnp3Master.Request(4, application));
+            byte[] data = Dnp3Master.UserData(Assert.Single(channel.Sent));
+            return data.Skip(1).ToArray(); // without the transport header
+        }
+
+        [Fact]
+        public void ChangedInputIsReadOnceAsClassEvent()
+        {
+            server.BinaryInputsMap[0].State = 1;
+            server.BinaryInputsMap[1].State = 1; // Class0: no event
+
+            byte[] readClasses123 = { 0xC1, 0x01, 0x3C, 0x02, 0x06, 0x3C, 0x03, 0x06, 0x3C, 0x04, 0x06 };
+            Assert.Equal(new byte[] { 0xE1, 0x81, 0x80, 0x00, 0x02, 0x01, 0x17, 0x01, 0x00, 0x81 }, Ask(readClasses123));
+            Assert.Equal(new byte[] { 0xC1, 0x81, 0x80, 0x00 }, Ask(readClasses123));
+        }
+
+        [Fact]
+        public void WriteOfIinIndex7ClearsRestart()
+        {
+            Assert.Equal(new byte[] { 0xC2, 0x81, 0x00, 0x00 }, Ask(0xC2, 0x02, 0x50, 0x01, 0x00, 0x07, 0x07, 0x00));
+            Assert.Equal(new byte[] { 0xC3, 0x81, 0x00, 0x00 }, Ask(0xC3, 0x01, 0x3C, 0x02, 0x06));
+        }
+
+        [Fact]
+        public void OtherFunctionSetsBadFunction()
+        {
+            Assert.Equal(new byte[] { 0xC4, 0x81, 0x80, 0x01 }, Ask(0xC4, 0x03, 0x0C, 0x01, 0x00, 0x00, 0x00));
+            Assert.Equal(new byte[] { 0xC5, 0x81, 0x80, 0x00 }, Ask(0xC5, 0x01, 0x3C, 0x02, 0x06));
+        }
+    }
+}
