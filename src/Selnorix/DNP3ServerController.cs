@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 using System.Resources;
@@ -24,6 +24,7 @@ namespace Selnorix
             this.channel = physicalChannel;
 
             server = new Server(0, channel);
+            server.Name = treeNode.Text;
 
             mainPanel       = new DNP3ServerMainPanel(server);
             propertiesPanel = new DNP3ServerPropertiesPanel(server, treeNode, mainPanel);
@@ -37,7 +38,7 @@ namespace Selnorix
         {
             this.channel = physicalChannel;
 
-            List<BinaryInput> binaryInputsMap = new List<BinaryInput>();
+            BindingList<BinaryInput> binaryInputsMap = new BindingList<BinaryInput>();
             // The first child is binary_input_map because CreateXmlConfiguration appends it before
             // analog_input_16_map; writing them in another order would make this read the analog
             // inputs instead.
@@ -52,9 +53,9 @@ namespace Selnorix
                     (
                         new BinaryInput
                         (
-                            1,
+                            UInt32.Parse(element.Attributes[0].Value),      // id attribute
                             element.Attributes[1].Value,                    // descriptor attribute
-                            Boolean.Parse(element.Attributes[2].Value),     // state attribute
+                            Int32.Parse(element.Attributes[2].Value) != 0,  // state attribute, the int State
                             (EventClasses)Enum.Parse(typeof(EventClasses), element.Attributes[3].Value) // eventClass attribute
                         )
                     );
@@ -66,9 +67,30 @@ namespace Selnorix
                     MessageBox.Show("XML file format is invalid");
                 }
             }
-            server = new Server(0, channel);
+            server = new Server(0, channel, binaryInputsMap);
+            server.Name = config.GetAttribute("name");
+            try { server.Addr = UInt16.Parse(config.GetAttribute("dnp3_address")); }
+            catch (Exception) { }
 
+            // ChildNodes[1] is analog_input_16_map, read by position like the binary inputs: id,
+            // descriptor, value, event_class.
+            foreach (XmlElement element in config.ChildNodes[1].ChildNodes)
+            {
+                try
+                {
+                    AnalogInput16 analogInput = new AnalogInput16(UInt32.Parse(element.Attributes[0].Value), element.Attributes[1].Value, UInt16.Parse(element.Attributes[2].Value));
+                    analogInput.EventClass = (EventClasses)Enum.Parse(typeof(EventClasses), element.Attributes[3].Value);
+                    server.AnalogInputs16Map.Add(analogInput);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("XML file format is invalid");
+                }
+            }
+
+            treeNode.Text   = server.Name;
             mainPanel       = new DNP3ServerMainPanel(server);
+            mainPanel.Text  = server.Name;
             propertiesPanel = new DNP3ServerPropertiesPanel(server, treeNode, mainPanel);
         }
 
@@ -109,8 +131,7 @@ namespace Selnorix
                 binIn_e.Attributes.Append(descriptor);
 
                 XmlAttribute state = xmlDocument.CreateAttribute("state");
-                // Boolean.ToString gives "True" or "False", which Boolean.Parse accepts when
-                // loading.
+                // State is the int 0 or 1, which the loading constructor parses back.
                 state.Value     = binIn.State.ToString();
                 binIn_e.Attributes.Append(state);
 

@@ -280,8 +280,13 @@ namespace Selnorix
                                 document.XmlResolver = null;
                                 document.Load(myStream);
 
-                                // Existing channels are cleared before loading, so the loaded file
-                                // replaces the tree rather than merging into it.
+                                // Existing channels are disposed (disconnected, their tabs removed)
+                                // and cleared before loading, so the loaded file replaces the tree
+                                // rather than merging into it. The root is selected first, so that
+                                // no disposed channel's panel is selected while the nodes go.
+                                selnorixTreeView.SelectedNode = selnorixTreeView.Nodes[0];
+                                foreach (TreeNode channelNode in selnorixTreeView.Nodes[0].Nodes)
+                                    ((IDisposable)channelNode.Tag).Dispose();
                                 selnorixTreeView.Nodes[0].Nodes.Clear();
                                 // Index 1 assumes the file begins with the XML declaration and
                                 // then the root element, which is the layout the save handler

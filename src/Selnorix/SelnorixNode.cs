@@ -36,6 +36,21 @@ namespace Selnorix
                 try { server.CoilMap.Add(new Protocols.ModbusTcp.Coil(ushort.Parse(x.Attributes[0].Value), x.Attributes[1].Value, int.Parse(x.Attributes[2].Value) == 0 ? false : true)); }
                 catch (System.Exception) { }
             }
+            foreach (XmlElement x in xmlConfig.ChildNodes[1])
+            {
+                try { server.DiscreteInputMap.Add(new Protocols.ModbusTcp.DiscreteInput(ushort.Parse(x.Attributes[0].Value), x.Attributes[1].Value, int.Parse(x.Attributes[2].Value) == 0 ? false : true)); }
+                catch (System.Exception) { }
+            }
+            foreach (XmlElement x in xmlConfig.ChildNodes[2])
+            {
+                try { server.HoldingRegisterMap.Add(new Protocols.ModbusTcp.HoldingRegister(ushort.Parse(x.Attributes[0].Value), x.Attributes[1].Value, ushort.Parse(x.Attributes[2].Value))); }
+                catch (System.Exception) { }
+            }
+            foreach (XmlElement x in xmlConfig.ChildNodes[3])
+            {
+                try { server.InputRegisterMap.Add(new Protocols.ModbusTcp.InputRegister(ushort.Parse(x.Attributes[0].Value), x.Attributes[1].Value, ushort.Parse(x.Attributes[2].Value))); }
+                catch (System.Exception) { }
+            }
 
             this.treeNode = treeNode;
             this.treeNode.Text = server.Name;

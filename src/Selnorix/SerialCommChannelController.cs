@@ -120,6 +120,11 @@ namespace Selnorix
             popUpMenu.Items[1].Click += new System.EventHandler(this.RemoveChannel_Click);
             treeNode.ContextMenuStrip = popUpMenu;
 
+            foreach (XmlElement device in xmlConfig.ChildNodes)
+            {
+                if (device.Name == "dnp3_server")
+                    AddDnp3Server(device);
+            }
         }
 
 
@@ -133,6 +138,14 @@ namespace Selnorix
         // MENU for SerialCommChannelNode
         void AddDnp3Server_Click(object sender, EventArgs e)
         {
+            AddDnp3Server(null);
+        }
+
+        /// <summary>
+        /// With an XML element, the server is restored from it.
+        /// </summary>
+        void AddDnp3Server(XmlElement xmlConfig)
+        {
             // Create DNP3 Server
             TreeNode dnp3 = new TreeNode("DNP3 Server");
             dnp3.Name = "dnp3_server";
@@ -140,7 +153,7 @@ namespace Selnorix
             dnp3.SelectedImageIndex = 9;
             // The controller sits in the node's Tag. Code that casts Tag to SelnorixNode relies on
             // this.
-            dnp3.Tag = new DNP3ServerController(channel, dnp3);
+            dnp3.Tag = xmlConfig == null ? new DNP3ServerController(channel, dnp3) : new DNP3ServerController(channel, dnp3, xmlConfig);
             this.myTreeNode.Nodes.Add(dnp3);
             // The server's tab joins this channel's inner tab control, next to the line monitor.
             this.mainPanel_innerTabControl.Controls.Add(((SelnorixNode)dnp3.Tag).MainPanel);

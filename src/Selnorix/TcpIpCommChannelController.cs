@@ -134,13 +134,16 @@ namespace Selnorix
                 channel.ListeningPort = 20000;
             }
 
-            // Only "modbus_tcp_server" children are restored; any other element name is skipped.
-            // The foreach cast assumes every child node is an XmlElement, so a comment or text
+            // "modbus_tcp_server" and "dnp3_server" children are restored; any other element name is
+            // skipped. The foreach cast assumes every child node is an XmlElement, so a comment or text
             // node in the config would throw.
             foreach (XmlElement device in xmlConfig.ChildNodes) {
                 switch (device.Name) {
                     case "modbus_tcp_server":
                         AddModbusTcpServer(device);
+                        break;
+                    case "dnp3_server":
+                        AddDnp3Server(device);
                         break;
                 }
             }
@@ -213,11 +216,18 @@ namespace Selnorix
         }
 
         void AddDnp3Server_Click(object sender, EventArgs e) {
+            AddDnp3Server(null);
+        }
+
+        /// <summary>
+        /// With an XML element, the server is restored from it.
+        /// </summary>
+        void AddDnp3Server(XmlElement xmlConfig) {
             TreeNode newNode = new TreeNode("DNP3 Server");
             newNode.Name = "dnp3_server";
             newNode.ImageIndex = 9;
             newNode.SelectedImageIndex = 9;
-            newNode.Tag = new DNP3ServerController(channel, newNode);
+            newNode.Tag = xmlConfig == null ? new DNP3ServerController(channel, newNode) : new DNP3ServerController(channel, newNode, xmlConfig);
 
             myTreeNode.Nodes.Add(newNode);
             innerTabControl.Controls.Add(((SelnorixNode)newNode.Tag).MainPanel);
