@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Protocols;
 using Protocols.DNP3;
@@ -56,6 +57,8 @@ namespace Selnorix.Tests
                             0x1E, 0x02, 0x00, 0x00, 0x00, 0x01, 0xE8, 0x03), // 16-bit analog input 0: 1000
                         Ui.Exchange(stream, Dnp3Master.Request(4, ReadClass0)));
                 }
+                Ui.Field<Button>(channelController.PropertiesPanel, "connectButton").PerformClick(); // Disconnect
+                Assert.True(Ui.PumpUntil(() => !Ui.Field<Thread>(channelController.Channel, "listeningThread").IsAlive));
             }
         }
     }

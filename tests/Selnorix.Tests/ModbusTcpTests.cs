@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Protocols;
 using Protocols.ModbusTcp;
@@ -66,6 +67,7 @@ namespace Selnorix.Tests
                 Assert.Equal("<-- 00 01 00 00 00 04 01 01 01 05 ", lines[1]);
 
                 channelNode.ContextMenuStrip.Items[2].PerformClick(); // Remove channel adaptor
+                Assert.True(Ui.PumpUntil(() => !Ui.Field<Thread>(channel, "listeningThread").IsAlive));
                 Assert.False(channel.IsActive);
                 Assert.Empty(tree.Nodes[0].Nodes);
                 Assert.Equal(0, Ui.Field<TabControl>(form, "mainTabControl").TabCount);

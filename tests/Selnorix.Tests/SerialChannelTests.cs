@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Protocols;
@@ -65,6 +66,9 @@ namespace Selnorix.Tests
                 Ui.Call(Ui.Field<object>(serverController.MainPanel, "ainpanel"), "addPointButton_Click", null, EventArgs.Empty);
                 serverController.Server.AnalogInputs16Map[0].Value = 0x0203;
 
+                byte[] expected = Dnp3Master.Frame(Dnp3Master.Response, 3, 0,
+                    0xC0, 0xC0, 0x81, 0x80, 0x00, 0x01, 0x02, 0x00, 0x00, 0x00, 0x01,
+                    0x1E, 0x02, 0x00, 0x00, 0x00, 0x01, 0x03, 0x02);
                 using (FileStream master = new FileStream(line.MasterEnd, FileMode.Open, FileAccess.ReadWrite))
                 {
                     byte[] request = Dnp3Master.Request(0, 0xC0, 0x01, 0x3C, 0x01, 0x06);
@@ -73,15 +77,16 @@ namespace Selnorix.Tests
                     // Mono never raises SerialPort.DataReceived: raise the channel's handler.
                     Ui.Call(channel, "port_DataReceived", Ui.Field<SerialPort>(channel, "port"), null);
 
-                    byte[] expected = Dnp3Master.Frame(Dnp3Master.Response, 3, 0,
-                        0xC0, 0xC0, 0x81, 0x80, 0x00, 0x01, 0x02, 0x00, 0x00, 0x00, 0x01,
-                        0x1E, 0x02, 0x00, 0x00, 0x00, 0x01, 0x03, 0x02);
                     byte[] reply = new byte[expected.Length];
                     int n = 0;
                     Task reading = Task.Run(() => { while (n < reply.Length) n += master.Read(reply, n, reply.Length - n); });
                     Assert.True(Ui.PumpUntil(() => reading.IsCompleted, 3000));
                     Assert.Equal(expected, reply);
                 }
+                // The channel shows what it sent while it still holds the port: wait for it.
+                RichTextBox monitor = Ui.Field<RichTextBox>(Ui.Field<TabControl>(controller, "mainPanel_innerTabControl").TabPages[0], "rawTextBox");
+                string sent = "<-- " + string.Concat(expected.Select(b => b.ToString("X2") + " "));
+                Assert.True(Ui.PumpUntil(() => monitor.Lines.Contains(sent)));
 
                 channelNode.ContextMenuStrip.Items[1].PerformClick(); // Remove channel adaptor
                 Assert.False(channel.IsActive);
