@@ -80,7 +80,10 @@ namespace Selnorix
 
         private void binlist_ListChanged(object sender, ListChangedEventArgs e)
         {
-            bs.ResetBindings(false);
+            // The binding source already passes an item's change on to the grid; a reset while the grid
+            // commits an edit makes Mono's grid push the value again, without end.
+            if (e.ListChangedType != ListChangedType.ItemChanged)
+                bs.ResetBindings(false);
         }
 
         private void addButton_Click(object sender, System.EventArgs e)

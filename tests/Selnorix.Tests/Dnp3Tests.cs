@@ -39,7 +39,16 @@ namespace Selnorix.Tests
                 Assert.Equal(4, server.Addr);
                 for (int i = 0; i < 2; i++) Ui.Call(Ui.Field<object>(serverPanel, "binpanel"), "addButton_Click", null, EventArgs.Empty);
                 Ui.Call(Ui.Field<object>(serverPanel, "ainpanel"), "addPointButton_Click", null, EventArgs.Empty);
-                server.BinaryInputsMap[0].State = 1;
+                Ui.Field<TabControl>(form, "mainTabControl").SelectedTab = channelController.MainPanel;
+                Ui.Field<TabControl>(channelController, "innerTabControl").SelectedTab = serverPanel;
+                DataGridView grid = Ui.Field<DataGridView>(Ui.Field<object>(serverPanel, "binpanel"), "dgv");
+                grid.CurrentCell = grid.Rows[1].Cells[2]; // State
+                Assert.True(grid.BeginEdit(true));
+                ((ComboBox)grid.EditingControl).SelectedItem = 1;
+                grid.CurrentCell = grid.Rows[0].Cells[1];
+                tree.Focus(); // Mono's tab control fails to dispose a page that holds the focus
+                Assert.Equal(1, server.BinaryInputsMap[1].State);
+                Assert.Equal(1, Ui.Field<System.Collections.ArrayList>(server, "eventList").Count);
                 server.AnalogInputs16Map[0].Value = 1000;
 
                 tree.SelectedNode = channelNode;
@@ -53,9 +62,12 @@ namespace Selnorix.Tests
                     Assert.Equal(Dnp3Master.Frame(Dnp3Master.Ack, 3, 4), Ui.Exchange(stream, Dnp3Master.Frame(Dnp3Master.ResetLink, 4, 3)));
                     Assert.Equal(Dnp3Master.Frame(Dnp3Master.Response, 3, 4,
                             0xC0, 0xC0, 0x81, 0x80, 0x00,           // transport, control, response, IIN: Restart
-                            0x01, 0x02, 0x00, 0x00, 0x01, 0x81, 0x01, // binary inputs 0..1 with status
+                            0x01, 0x02, 0x00, 0x00, 0x01, 0x01, 0x81, // binary inputs 0..1 with status
                             0x1E, 0x02, 0x00, 0x00, 0x00, 0x01, 0xE8, 0x03), // 16-bit analog input 0: 1000
                         Ui.Exchange(stream, Dnp3Master.Request(4, ReadClass0)));
+                    Assert.Equal(Dnp3Master.Frame(Dnp3Master.Response, 3, 4, 0xC0, 0xE1, 0x81, 0x80, 0x00,
+                            0x02, 0x01, 0x17, 0x01, 0x01, 0x81), // one binary input change event: index 1, state 1
+                        Ui.Exchange(stream, Dnp3Master.Request(4, 0xC1, 0x01, 0x3C, 0x02, 0x06)));
                 }
                 Ui.Field<Button>(channelController.PropertiesPanel, "connectButton").PerformClick(); // Disconnect
                 Assert.True(Ui.PumpUntil(() => !Ui.Field<Thread>(channelController.Channel, "listeningThread").IsAlive));
