@@ -18,6 +18,8 @@ namespace Selnorix
         {
             if (disposing && (components != null))
             {
+                // The tree takes the focus first: Mono's TabControl fails to remove a page that holds it.
+                selnorixTreeView.Select();
                 components.Dispose();
             }
             base.Dispose(disposing);

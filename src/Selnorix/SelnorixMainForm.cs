@@ -282,9 +282,11 @@ namespace Selnorix
 
                                 // Existing channels are disposed (disconnected, their tabs removed)
                                 // and cleared before loading, so the loaded file replaces the tree
-                                // rather than merging into it. The root is selected first, so that
-                                // no disposed channel's panel is selected while the nodes go.
+                                // rather than merging into it. The root is selected and the tree
+                                // focused first, so that no disposed channel's panel is selected or
+                                // holds the focus (Mono's TabControl fails to remove such a page).
                                 selnorixTreeView.SelectedNode = selnorixTreeView.Nodes[0];
+                                selnorixTreeView.Select();
                                 foreach (TreeNode channelNode in selnorixTreeView.Nodes[0].Nodes)
                                     ((IDisposable)channelNode.Tag).Dispose();
                                 selnorixTreeView.Nodes[0].Nodes.Clear();

@@ -46,7 +46,6 @@ namespace Selnorix.Tests
                 Assert.True(grid.BeginEdit(true));
                 ((ComboBox)grid.EditingControl).SelectedItem = 1;
                 grid.CurrentCell = grid.Rows[0].Cells[1];
-                tree.Focus(); // Mono's tab control fails to dispose a page that holds the focus
                 Assert.Equal(1, server.BinaryInputsMap[1].State);
                 Assert.Equal(1, Ui.Field<System.Collections.ArrayList>(server, "eventList").Count);
                 server.AnalogInputs16Map[0].Value = 1000;
