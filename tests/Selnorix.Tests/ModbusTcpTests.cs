@@ -66,11 +66,14 @@ namespace Selnorix.Tests
                 Assert.Equal("--> 00 01 00 00 00 06 01 01 00 00 00 03 ", lines[0]);
                 Assert.Equal("<-- 00 01 00 00 00 04 01 01 01 05 ", lines[1]);
 
+                Ui.Call(form, "addTcpIpChannelMenuItem_Click", null, EventArgs.Empty); // a second channel stays
                 channelNode.ContextMenuStrip.Items[2].PerformClick(); // Remove channel adaptor
                 Assert.True(Ui.PumpUntil(() => !Ui.Field<Thread>(channel, "listeningThread").IsAlive));
                 Assert.False(channel.IsActive);
-                Assert.Empty(tree.Nodes[0].Nodes);
-                Assert.Equal(0, Ui.Field<TabControl>(form, "mainTabControl").TabCount);
+                Assert.NotSame(channelNode, Assert.Single(tree.Nodes[0].Nodes));
+                TabControl mainTabControl = Ui.Field<TabControl>(form, "mainTabControl");
+                Assert.Equal(1, mainTabControl.TabCount);
+                Assert.True(mainTabControl.SelectedTab.Visible);
             }
         }
     }
