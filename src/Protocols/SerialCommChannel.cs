@@ -120,17 +120,21 @@ namespace Protocols
         }
 
         /// <summary>
-        /// One-shot quiet-period handler. It reads everything buffered as one batch, then ends the
-        /// burst.
+        /// One-shot quiet-period handler. It reads everything buffered as one batch and ends the
+        /// burst under the port lock, then hands the batch on. A port closed meanwhile is not read.
         /// </summary>
         private void TimeOut(object dummy) {
             timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
-            byte[] buffer = new byte[port.BytesToRead];
-            port.Read(buffer, 0, buffer.Length);
+            byte[] buffer;
+            lock (port) {
+                buffering = false;
+                if (!port.IsOpen)
+                    return;
+                buffer = new byte[port.BytesToRead];
+                port.Read(buffer, 0, buffer.Length);
+            }
             base.raiseDataReceivedEvent(buffer);
-
-            buffering = false;
         }
 
         /// <summary>
@@ -215,7 +219,8 @@ namespace Protocols
         /// </summary>
         public void Dispose()
         {
-            // Closes the port before releasing it.
+            // Stops the quiet-period timer, then closes the port before releasing it.
+            timer.Dispose();
             Disconnect();
             port.Dispose();
         }

@@ -53,7 +53,7 @@ namespace Protocols
         }
         public string RemoteIpAddress
         {
-            get { return remoteIpAddr.ToString(); }
+            get { return remoteIpAddr == null ? null : remoteIpAddr.ToString(); }
             set
             {
                 // Only a client socket takes a remote address. A string that does not parse is
@@ -112,14 +112,15 @@ namespace Protocols
                 switch (type)
                 {
                     case TcpIpCommChannelTypes.ServerSocket:
-                        // Binds only to the first address the host name resolves to, which may be
-                        // an IPv6 or a non-LAN address.
-                        listener = new TcpListener(localIpAddr, listeningPort);
+                        // Listens on every IPv4 address of the host, the first one the host name
+                        // resolves to (shown as LocalIpAddress) among them.
+                        listener = new TcpListener(IPAddress.Any, listeningPort);
                         listener.Start(1); // Start listening with a backlog of one
                         // Status must be Listening before the thread starts, because the accept
                         // loop runs only while status is Listening.
                         raiseConnectionStatusChangedEvent(ConnectionStatus.Listening);
                         listeningThread = new Thread(new ThreadStart(listeningThreadMain));
+                        listeningThread.IsBackground = true; // It does not keep the program alive.
                         listeningThread.Start();
                         break;
                     case TcpIpCommChannelTypes.ClientSocket:
@@ -224,7 +225,8 @@ namespace Protocols
                     catch (Exception) { }
 
                     // Going back to Listening keeps the outer loop alive for the next master. The
-                    // old client and stream are not closed here.
+                    // old client and its stream are closed first.
+                    client.Close();
                     raiseConnectionStatusChangedEvent(ConnectionStatus.Listening);
                 }
             }

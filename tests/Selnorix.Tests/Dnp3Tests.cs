@@ -108,10 +108,10 @@ namespace Selnorix.Tests
             channel.Receive(Dnp3Master.Frame(Dnp3Master.ResetLink, 4, 3));
             byte[] confirmed = Dnp3Master.Frame(0xF3, 4, 3, 7); // User Data/CONFIRM, FCV, FCB 1
             channel.Receive(confirmed);
-            channel.Receive(confirmed); // the repeat is dropped
+            channel.Receive(confirmed); // the repeat's data is dropped, its ACK sent again
             channel.Receive(Dnp3Master.Frame(Dnp3Master.TestLink, 4, 3)); // FCB 0, the next one
             byte[] ack = Dnp3Master.Frame(Dnp3Master.Ack, 3, 4);
-            Assert.Equal(new[] { ack, ack, ack }, channel.Sent);
+            Assert.Equal(new[] { ack, ack, ack, ack }, channel.Sent);
             Assert.Equal(new byte[] { 7 }, delivered[1]);
             Assert.Equal(2, delivered.Count);
         }
@@ -120,38 +120,49 @@ namespace Selnorix.Tests
         public void DataLinkLayerSendsUserDataInBlocksOf16WithCrcs()
         {
             RecordingChannel channel = new RecordingChannel();
-            new DataLinkLayer(4, channel).send(Twenty, 0, Twenty.Length, 3, false);
+            DataLinkLayer link = new DataLinkLayer(4, channel);
+            link.send(Twenty, 0, Twenty.Length, 3, false);
 
             byte[] frame = Assert.Single(channel.Sent);
             Assert.Equal(10 + 16 + 2 + 4 + 2, frame.Length);
             Assert.Equal(Dnp3Master.Frame(Dnp3Master.Response, 3, 4, Twenty), frame);
+
+            // Confirmed frames: the frame count bit toggles from one to the next.
+            link.send(Twenty, 0, 1, 3, true);
+            link.send(Twenty, 0, 1, 3, true);
+            Assert.Equal(new byte[] { 0x73, 0x53 }, channel.Sent.Skip(1).Select(f => f[3]));
         }
 
         [Fact]
         public void TransportLayerJoinsTwoSegments()
         {
             RecordingChannel channel = new RecordingChannel();
-            TransportLayer transport = new TransportLayer(4, channel);
+            TransportLayer transport = new TransportLayer(channel); // its own data link layer, address 0
+            transport.Addr = 4;
             byte[] message = null;
             transport.DataReceivedFromTransportLayerEvent += (s, e) => message = e.Data;
 
             channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x40, 1, 2, 3)); // FIR, sequence 0
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x01, 4)); // sequence 1
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x01, 4)); // its repeat
             Assert.Null(message);
-            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x81, 4, 5)); // FIN, sequence 1
+            channel.Receive(Dnp3Master.Frame(Dnp3Master.UnconfirmedUserData, 4, 3, 0x82, 5)); // FIN, sequence 2
 
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, message);
         }
 
-        [Fact]
-        public void ApplicationLayerReadsRanges()
+        [Theory]
+        [InlineData(0x81)] // response
+        [InlineData(0x82)] // unsolicited response
+        public void ApplicationLayerReadsRanges(byte function)
         {
-            byte[] response = { 0xC0, 0x81, 0x00, 0x00,
+            byte[] response = { 0xC0, function, 0x00, 0x00,
                 0x01, 0x02, 0x00, 0x02, 0x03, 0x81, 0x01,              // binary inputs 2..3, 8-bit range
                 0x1E, 0x02, 0x01, 0x10, 0x02, 0x10, 0x02, 0x01, 0xE8, 0x03 }; // analog input 528, 16-bit range
 
             ApplicationMessage message = ApplicationLayer.Process(response, 0, response.Length);
 
-            Assert.Equal(ApplFunctionCodes.Response, message.fc);
+            Assert.Equal((ApplFunctionCodes)function, message.fc);
             BinaryInput[] binaries = (BinaryInput[])message.objects[0].Data;
             Assert.Equal(new uint[] { 2, 3 }, new[] { binaries[0].ID, binaries[1].ID });
             Assert.Equal(new[] { 1, 0 }, new[] { binaries[0].State, binaries[1].State });
@@ -192,12 +203,40 @@ namespace Selnorix.Tests
         [Fact]
         public void ChangedInputIsReadOnceAsClassEvent()
         {
+            server.BinaryInputsMap[0].GenerateTimeStamp = true;
             server.BinaryInputsMap[0].State = 1;
             server.BinaryInputsMap[1].State = 1; // Class0: no event
 
             byte[] readClasses123 = { 0xC1, 0x01, 0x3C, 0x02, 0x06, 0x3C, 0x03, 0x06, 0x3C, 0x04, 0x06 };
             Assert.Equal(new byte[] { 0xE1, 0x81, 0x80, 0x00, 0x02, 0x01, 0x17, 0x01, 0x00, 0x81 }, Ask(readClasses123));
+            channel.Sent.Clear();
+            channel.Receive(Dnp3Master.Request(4, 0xC1, 0x00)); // the master's confirm gets no answer
+            Assert.Empty(channel.Sent);
             Assert.Equal(new byte[] { 0xC1, 0x81, 0x80, 0x00 }, Ask(readClasses123));
+        }
+
+        /// <summary>A response of several segments, without the transport headers.</summary>
+        byte[] AskLong(params byte[] application)
+        {
+            channel.Sent.Clear();
+            channel.Receive(Dnp3Master.Request(4, application));
+            return channel.Sent.SelectMany(f => Dnp3Master.UserData(f).Skip(1)).ToArray();
+        }
+
+        [Fact]
+        public void ResponsesKeepTo8BitIndicesAndOneOctetCounts()
+        {
+            for (ushort i = 0; i < 700; i++) server.AnalogInputs16Map.Add(new AnalogInput16(i, ""));
+            byte[] class0 = AskLong(0xC1, 0x01, 0x3C, 0x01, 0x06);
+            Assert.Equal(new byte[] { 0x1E, 0x02, 0x00, 0x00, 0xFF }, class0.Skip(11).Take(5));
+            Assert.Equal(4 + 7 + 5 + 256 * 3, class0.Length);
+
+            for (int i = 1; i <= 300; i++) server.BinaryInputsMap[0].State = i % 2;
+            byte[] readClass1 = { 0xC2, 0x01, 0x3C, 0x02, 0x06 };
+            byte[] events = AskLong(readClass1);
+            Assert.Equal(new byte[] { 0x02, 0x01, 0x17, 255 }, events.Skip(4).Take(4));
+            Assert.Equal(4 + 4 + 255 * 2, events.Length);
+            Assert.Equal(45, AskLong(readClass1)[7]);
         }
 
         [Fact]

@@ -44,8 +44,11 @@ namespace Selnorix.Tests
                 Ui.Field<TextBox>(properties, "tcpPortTextBox").Text = port.ToString();
                 Ui.Field<Button>(properties, "connectButton").PerformClick();
                 Assert.Equal(TCPIPCommChannel.ConnectionStatus.Listening, channel.Status);
+                Assert.True(Ui.Field<Thread>(channel, "listeningThread").IsBackground);
 
-                using (TcpClient master = new TcpClient(channel.LocalIpAddress, port))
+                // The channel listens on every address of the host, not only on LocalIpAddress.
+                Assert.NotEqual("127.0.0.2", channel.LocalIpAddress);
+                using (TcpClient master = new TcpClient("127.0.0.2", port))
                 {
                     NetworkStream stream = master.GetStream();
                     Assert.True(Ui.PumpUntil(() => channelNode.ImageIndex == 11));

@@ -7,7 +7,7 @@ namespace Protocols.DNP3
     {
         private string message;
 
-        public ParsingException(string message)
+        public ParsingException(string message) : base(message)
         {
             this.message = message; 
         }
@@ -125,6 +125,7 @@ namespace Protocols.DNP3
                         break;
 
                     case ApplFunctionCodes.Response:
+                    case ApplFunctionCodes.UnsolicitedResponse:
                         switch (aObject.Type)
                         {
                             case ObjectTypes.BinaryInputWithStatus:

@@ -5,6 +5,7 @@ using System.IO.Ports;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 
 namespace Protocols.DNP3
 {
@@ -352,11 +353,15 @@ namespace Protocols.DNP3
             if (PRMBit)
             {
                 // With FCV set, a frame whose FCB does not match the expected value is treated as
-                // a repeat and ignored. A matching frame toggles the expectation.
+                // a repeat: its data is dropped, but the ACK is sent again, as the first one may
+                // have been lost. A matching frame toggles the expectation.
                 if (FCV) // FCV bit is set
                 {
                     if (FCB != expected_fcb)
-                        return; // Don't do anything, the frame count bit is not the expected one.
+                    {
+                        ack(source_addr);
+                        return; // The frame count bit is not the expected one.
+                    }
                     else
                         expected_fcb = !expected_fcb;
                 }
@@ -388,8 +393,10 @@ namespace Protocols.DNP3
         }
         /// <summary>
         /// Builds a header-only ACK frame (length 5) with function code 0, secondary and from this
-        /// station, then sends its 10 bytes.
+        /// station, then sends its 10 bytes. It shares outBuffer with send, so the two run one at
+        /// a time.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ack(ushort destination)
         {
             // Prepare header
@@ -407,6 +414,7 @@ namespace Protocols.DNP3
 
             physicalChannel.Put(outBuffer, 0, 10);
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool send(byte[] data, int offset, int count, ushort destination, bool confirm_required)
         {
             // 250 bytes is the largest payload the length byte can describe. The frame is then at
@@ -420,7 +428,12 @@ namespace Protocols.DNP3
             outBuffer[2] = (byte)(count + 5); // length
 
             if(confirm_required) 
-                outBuffer[3] = 0x53; // User data, confirm required
+            {
+                // The frame count bit toggles with each confirmed frame, so the receiver can tell
+                // a new frame from a repeat.
+                current_fcb = !current_fcb;
+                outBuffer[3] = (byte)(current_fcb ? 0x73 : 0x53); // User data, confirm required
+            }
             else
                 outBuffer[3] = 0x44; // User data, no confirm
                 

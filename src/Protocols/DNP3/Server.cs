@@ -115,6 +115,7 @@ namespace Protocols.DNP3
         {
             ApplicationMessage request = ApplicationLayer.Process(e.Data, 0, e.Data.Length);
             applCtrl = request.applCtrl;
+            received_sequence = applCtrl.SEQ;
 
             respond(request, e.Source);
         }
@@ -135,30 +136,34 @@ namespace Protocols.DNP3
                             {
                                 case ObjectTypes.Class0: //Class 0
                                     {
-                                        if (binaryInputsMap.Count > 0)
+                                        // 8-bit indices reach points 0 to 255 only, so no more are sent.
+                                        int binaryInputsCount = Math.Min(binaryInputsMap.Count, 256);
+                                        if (binaryInputsCount > 0)
                                         {
                                             /* Binary Inputs */
                                             outBuffer[outBuffer_index++] = 1; /* Object - Binary Input */
                                             outBuffer[outBuffer_index++] = 2; /* Variation - 1 Bit grouped with status bit */
                                             outBuffer[outBuffer_index++] = 0; /* Qualifier - start-stop (8-bit indices) */
                                             outBuffer[outBuffer_index++] = 0; /* start index */
-                                            outBuffer[outBuffer_index++] = (byte)(binaryInputsMap.Count - 1); /* stop index */
+                                            outBuffer[outBuffer_index++] = (byte)(binaryInputsCount - 1); /* stop index */
 
-                                            foreach (BinaryInput bin in binaryInputsMap)
-                                                outBuffer[outBuffer_index++] = bin.Octet;
+                                            for (int p = 0; p < binaryInputsCount; ++p)
+                                                outBuffer[outBuffer_index++] = binaryInputsMap[p].Octet;
                                         }
 
                                         /* Analog Inputs */
-                                        if (analogInputs16Map.Count > 0)
+                                        int analogInputsCount = Math.Min(analogInputs16Map.Count, 256);
+                                        if (analogInputsCount > 0)
                                         {
                                             outBuffer[outBuffer_index++] = 30; /* Object - Analog Input */
                                             outBuffer[outBuffer_index++] = 2; /* Variation - 16-bit with flag */
                                             outBuffer[outBuffer_index++] = 0; /* Qualifier - start-stop (8-bit indices) */
                                             outBuffer[outBuffer_index++] = 0; /* start index */
-                                            outBuffer[outBuffer_index++] = (byte)(analogInputs16Map.Count - 1); /* stop index */
+                                            outBuffer[outBuffer_index++] = (byte)(analogInputsCount - 1); /* stop index */
 
-                                            foreach (AnalogInput16 a in analogInputs16Map)
+                                            for (int p = 0; p < analogInputsCount; ++p)
                                             {
+                                                AnalogInput16 a = analogInputs16Map[p];
                                                 outBuffer[outBuffer_index++] = a.Flag;
                                                 outBuffer[outBuffer_index++] = (byte)((a.Value) & 0xFF);
                                                 outBuffer[outBuffer_index++] = (byte)((a.Value & 0xFF00) >> 8);
@@ -264,6 +269,9 @@ namespace Protocols.DNP3
 
                         break;
                     }
+                case ApplFunctionCodes.Confirm:
+                    // A confirm of our response gets no answer.
+                    return;
                 default:
                     {
                         internal_indications.BadFunction = true;
@@ -291,11 +299,14 @@ namespace Protocols.DNP3
 
             for (int i = 0; i < eventList.Count; ++i)
             {
-                if (eventList[i].GetType() == typeof(BinaryInputChangeEvent))
+                // Events with a time stamp are reported too, without their time.
+                if (eventList[i] is BinaryInputChangeEvent)
                 {
                     BinaryInputChangeEvent e = (BinaryInputChangeEvent)eventList[i];
 
-                    if ((e.EventClass & requestedClasses) == e.EventClass)
+                    // The count is one octet, and the header and this event must fit in outBuffer;
+                    // events left over stay queued for the next read.
+                    if ((e.EventClass & requestedClasses) == e.EventClass && numberOfEvents < 255 && outBuffer_index + 6 <= outBuffer.Length)
                     {
                         if (numberOfEvents == 0)
                         {

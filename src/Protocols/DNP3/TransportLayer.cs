@@ -75,6 +75,7 @@ namespace Protocols.DNP3
             appl_data_buffer = new byte[2048];
             appl_data_buffer_index = 0;
 
+            dataLinkLayer = new DataLinkLayer(0, physicalChannel);
             dataLinkLayer.MessageReceivedEvent += new DataLinkLayer.MessageReceivedEventHandler(dataLinkLayer_MessageReceivedEvent);
         }
 
@@ -132,7 +133,8 @@ namespace Protocols.DNP3
             }
             else
             {
-                if (waiting_for_more_fragments == true) //is this a subsequent segment of a multi-segment message?
+                // A segment out of sequence (a repeat, or one after a lost segment) is not appended.
+                if (waiting_for_more_fragments == true && transport_sequence == expected_transport_sequence) //is this a subsequent segment of a multi-segment message?
                 {
                     int message_index = 1;
                     while (message_index < e.Message.Length && appl_data_buffer_index < appl_data_buffer.Length)
