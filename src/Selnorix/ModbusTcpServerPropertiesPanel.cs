@@ -58,7 +58,7 @@ namespace Selnorix
 		}
 
 		/// <summary>
-		/// Any text ushort.Parse rejects, including an empty box, is replaced at once with the
+		/// Any text byte.Parse rejects, including an empty box or a value past 255, is replaced at once with the
 		/// stored address; that reassignment raises TextChanged again but parses, so it stops
 		/// there.
 		/// </summary>
@@ -66,8 +66,8 @@ namespace Selnorix
 		{
 			try
 			{
-				ushort addr = ushort.Parse(addrTextBox.Text);
-				server.Address = (byte)addr;
+				byte addr = byte.Parse(addrTextBox.Text);
+				server.Address = addr;
 			}
 			catch (Exception )
 			{

@@ -151,7 +151,7 @@ namespace Protocols.DNP3
             this.octet = octet;
         }
 
-        public int State { get { return octet & 0x80; } set { if (value == 0) octet &= 0x7F; else octet |= 0x80; } }
+        public int State { get { return ((octet & 0x80) == 0x80) ? 1 : 0; } set { if (value == 0) octet &= 0x7F; else octet |= 0x80; } }
     }
 
     public class AnalogInput16: INotifyPropertyChanged
@@ -252,6 +252,7 @@ namespace Protocols.ModbusTcp
                     frame.StartPoint |= buffer[next++];
                     if (buffer[next] == 0) frame.data = false;
                     else if (buffer[next] == 0xff) frame.data = true;
+                    else return null;
                     next++;
                     if (buffer[next] != 0) return null;
                 }

@@ -45,7 +45,7 @@ namespace Selnorix
             }
             else {
                 // desde el item seleccionado siempre y cuando su propertypanel exista
-                if (((SelnorixNode)(e.Node.Tag)).PropertiesPanel != null)
+                if (e.Node.Tag != null && ((SelnorixNode)(e.Node.Tag)).PropertiesPanel != null)
                 {
                     properiesTabPage.Controls.Clear();
                     properiesTabPage.Controls.Add(((SelnorixNode)(e.Node.Tag)).PropertiesPanel);
@@ -136,7 +136,9 @@ namespace Selnorix
         private void removeComItem_Click(object sender, System.EventArgs e)
         {
             currentNode.Remove();
-            this.mainTabControl.Controls.RemoveAt(currentNode.Index);
+            // The node's own tab goes, if it has one in mainTabControl; a DNP3 Driver node has none.
+            if (currentNode.Tag != null)
+                this.mainTabControl.Controls.Remove(((SelnorixNode)currentNode.Tag).MainPanel);
         }
 
         private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
@@ -215,11 +217,12 @@ namespace Selnorix
                 {
                     if ((myStream = saveFileDialog1.OpenFile()) != null)
                     {
+                        using (myStream)
                         {
 
                             XmlDocument document = new XmlDocument();
                             // The declaration goes in first, so the root element ends up at
-                            // ChildNodes[1]; the open handler reads that same index.
+                            // ChildNodes[1].
                             XmlNode docNode = document.CreateNode(XmlNodeType.XmlDeclaration, "", "");
                             document.AppendChild(docNode);
 
@@ -227,15 +230,18 @@ namespace Selnorix
                             document.AppendChild(root);
 
                             // Only two levels are written, channels and their direct children.
-                            // Every node at those levels must carry a SelnorixNode in Tag.
+                            // A node without a SelnorixNode in Tag (a DNP3 Driver node) has nothing
+                            // to write and is skipped, with its children.
                             foreach (TreeNode node in selnorixTreeView.Nodes[0].Nodes)
                             {
+                                if (node.Tag == null) continue;
                                 XmlElement nod1 = ((SelnorixNode)node.Tag).CreateXmlConfiguration(document);
                                 document.ChildNodes[1].AppendChild(nod1);
 
                                 foreach (TreeNode child in node.Nodes)
                                 {
-                                    nod1.AppendChild(((SelnorixNode)child.Tag).CreateXmlConfiguration(document));
+                                    if (child.Tag != null)
+                                        nod1.AppendChild(((SelnorixNode)child.Tag).CreateXmlConfiguration(document));
                                 }
 
                             }
@@ -288,12 +294,12 @@ namespace Selnorix
                                 selnorixTreeView.SelectedNode = selnorixTreeView.Nodes[0];
                                 selnorixTreeView.Select();
                                 foreach (TreeNode channelNode in selnorixTreeView.Nodes[0].Nodes)
-                                    ((IDisposable)channelNode.Tag).Dispose();
+                                    if (channelNode.Tag != null)
+                                        ((IDisposable)channelNode.Tag).Dispose();
                                 selnorixTreeView.Nodes[0].Nodes.Clear();
-                                // Index 1 assumes the file begins with the XML declaration and
-                                // then the root element, which is the layout the save handler
-                                // writes.
-                                foreach (XmlElement c1 in document.ChildNodes[1].ChildNodes  )
+                                // The root element's children, with or without an XML declaration
+                                // or comments before the root.
+                                foreach (XmlElement c1 in document.DocumentElement.ChildNodes  )
                                 {
                                   // Children with any other element name are skipped without
                                   // notice, so the loaded tree may be smaller than the file.

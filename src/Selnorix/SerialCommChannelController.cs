@@ -29,8 +29,8 @@ namespace Selnorix
             {
                 Disposed(this, EventArgs.Empty);
             }
-            // Channel is null only if the XML constructor failed to parse. In that case the panels
-            // and menu are left undisposed.
+            // Channel is always set: the XML constructor falls back to a default channel when it
+            // fails to parse.
             if (null != channel)
             {
                 channel.Disconnect();
@@ -110,7 +110,12 @@ namespace Selnorix
                     (System.IO.Ports.Handshake)Enum.Parse(typeof(System.IO.Ports.Handshake), xmlConfig.Attributes[5].Value),
                     UInt32.Parse(xmlConfig.Attributes[6].Value));
             }
-            catch (Exception) { MessageBox.Show("XML format for one \"Serial Channel (COM) Adaptor\" is invalid"); }
+            catch (Exception)
+            {
+                MessageBox.Show("XML format for one \"Serial Channel (COM) Adaptor\" is invalid");
+                // The channel then gets the defaults a new one has.
+                channel = new Protocols.SerialCommChannel();
+            }
             mainPanel = new TabPage(channel.PortName);
             mainPanel_innerTabControl = new TabControl();
             mainPanel_innerTabControl.Dock = DockStyle.Fill;

@@ -29,6 +29,10 @@ namespace Selnorix.Tests
                 ModbusTcpServerMainPanel serverPanel = (ModbusTcpServerMainPanel)((SelnorixNode)serverNode.Tag).MainPanel;
                 Assert.Same(Ui.Field<TabControl>(channelController, "innerTabControl"), serverPanel.Parent);
                 ModbusTcpServer server = Ui.Field<ModbusTcpServer>(serverNode.Tag, "server");
+                TextBox address = Ui.Field<TextBox>(((SelnorixNode)serverNode.Tag).PropertiesPanel, "addrTextBox");
+                address.Text = "300"; // past a byte: the box puts back the address
+                Assert.Equal("1", address.Text);
+                Assert.Equal(1, server.Address);
 
                 // The Add Point buttons' handlers, as a click on the hidden pages would run them.
                 for (int i = 0; i < 3; i++) Ui.Call(Ui.Field<object>(serverPanel, "coilsTab"), "addPointButton_Click", null, EventArgs.Empty);
@@ -134,9 +138,11 @@ namespace Selnorix.Tests
             byte[] request = { 0, 1, 0, 0, 0, 6, 1, 3, 0, 0, 0, 1 };
             byte[] truncated = new byte[request.Length - 1];
             Array.Copy(request, truncated, truncated.Length);
+            byte[] coilNeitherOnNorOff = { 0, 1, 0, 0, 0, 6, 1, 5, 0, 0, 0x12, 0x00 };
 
             Assert.NotNull(ModbusTcpDriver.Process(request, 0, request.Length));
             Assert.Null(ModbusTcpDriver.Process(truncated, 0, truncated.Length));
+            Assert.Null(ModbusTcpDriver.Process(coilNeitherOnNorOff, 0, coilNeitherOnNorOff.Length));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -59,6 +60,30 @@ namespace Selnorix.Tests
                 Thread.Sleep(5);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Answers the modal dialogs that open next, one answer each, as a user would: a path is
+        /// typed into a file dialog's name box and its Open or Save button pressed; null closes a
+        /// message box. Dialogs past the answers are closed, until the timer is disposed.
+        /// </summary>
+        public static System.Windows.Forms.Timer AnswerDialogs(params string[] answers)
+        {
+            int next = 0;
+            Form answered = null;
+            System.Windows.Forms.Timer user = new System.Windows.Forms.Timer { Interval = 100 };
+            user.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (dialog == null || dialog == answered) return;
+                answered = dialog;
+                string answer = next < answers.Length ? answers[next++] : null;
+                if (answer == null) { dialog.Close(); return; }
+                dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+            };
+            user.Start();
+            return user;
         }
 
         /// <summary>
