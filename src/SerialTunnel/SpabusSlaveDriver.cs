@@ -1,6 +1,8 @@
 using System;
 
 using System.Collections;
+using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Serialization;
 
@@ -96,7 +98,7 @@ namespace SerialTunnel
             //simulation
             autoSimRandomValuesGenerator = new Random();
             // Simulation starts immediately and ticks every 1000 ms for as long as the driver
-            // exists. It walks the same slaves list that the caller edits.
+            // exists. It walks a copy of the slaves list that the caller edits.
             autoSimTimer = new Timer(new TimerCallback(autoSim), slaves, 0, 1000);
 
             // Created disabled. It is armed only while a frame is partly received.
@@ -107,8 +109,10 @@ namespace SerialTunnel
 
         /// <summary>
         /// Timer callback for an incomplete frame. It throws away partial state so the next '&gt;'
-        /// starts fresh.
+        /// starts fresh. It runs one at a time with serialPort_DataReceived, so it never resets a
+        /// chunk being parsed.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void timeOut(Object dummy)
         {
             resetRequestProcessingVariables();
@@ -125,6 +129,7 @@ namespace SerialTunnel
         /// may arrive split over several calls or several frames in one call, and each character
         /// advances the state machine by one step.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void serialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // Stops the inter-character timeout while this chunk is parsed. It is re-armed at the
@@ -492,13 +497,14 @@ namespace SerialTunnel
                             {
                                 if (receivedData[i] == '.')
                                 {
-                                    if (dataItem.Contains(","))
+                                    if (dataItem.Contains("."))
                                     {
                                         Console.WriteLine("\ntrama mal formateada");
                                         resetRequestProcessingVariables();
+                                        break;
                                     }
                                     else
-                                        dataItem += ',';
+                                        dataItem += '.';
                                 }
                                 else
                                 {
@@ -508,13 +514,14 @@ namespace SerialTunnel
                             }
                             else if (receivedData[i] == '/')
                             {
-                                spabusRequest.dataItems.Add(Convert.ToDouble(dataItem));
+                                // The protocol's decimal point, whatever the machine's culture.
+                                spabusRequest.dataItems.Add(Convert.ToDouble(dataItem, CultureInfo.InvariantCulture));
                                 dataItemCharsCount = 0;
                                 dataItem = "";
                             }
                             else if (receivedData[i] == ':')
                             {
-                                spabusRequest.dataItems.Add(Convert.ToDouble(dataItem));
+                                spabusRequest.dataItems.Add(Convert.ToDouble(dataItem, CultureInfo.InvariantCulture));
                                 requestStage = 9;
                             }
                             else
@@ -642,6 +649,13 @@ namespace SerialTunnel
                                                     response = "\n<" + currentSlave.Id + "N:6:XX" + "\r\n";
                                                 else
                                                 {
+                                                    // A bare ':' asks for the whole range: every input
+                                                    // of the channel, kept in address order.
+                                                    if (spabusRequest.firstData == (int)SpabusRequest.DataRange.AllData)
+                                                    {
+                                                        spabusRequest.firstData = (int)((Input)currentChannel.inputs[0]).Address;
+                                                        spabusRequest.lastData = (int)((Input)currentChannel.inputs[currentChannel.inputs.Count - 1]).Address;
+                                                    }
                                                     // Every address in firstData..lastData must exist
                                                     // among the channel's inputs. One missing address
                                                     // turns the whole reply into an N:6 reply.
@@ -667,7 +681,7 @@ namespace SerialTunnel
 
                                                     if (someInputDataNotFound)
                                                     {
-                                                        response = "\n<" + currentSlave.Id + "N:6NF:" + calculateCheckSum("<" + currentSlave.Id + "N:6:" + "");
+                                                        response = "\n<" + currentSlave.Id + "N:6:" + calculateCheckSum("<" + currentSlave.Id + "N:6:") + "\r\n";
                                                     }
                                                     else
                                                     {
@@ -689,7 +703,7 @@ namespace SerialTunnel
                                                                     string decPointFormat = "0.";
                                                                     for (int decsFormatCounter = 0; decsFormatCounter < (uint)currentInput.decPoints; decsFormatCounter++)
                                                                         decPointFormat += '#';
-                                                                    response += currentInput.Value.ToString(decPointFormat);
+                                                                    response += currentInput.Value.ToString(decPointFormat, CultureInfo.InvariantCulture);
                                                                     // No '/' follows the last requested address.
                                                                     if (iter < spabusRequest.lastData)
                                                                         response += '/';
@@ -710,7 +724,7 @@ namespace SerialTunnel
                                 }
                                 // The requested channel does not exist on this slave.
                                 if (slaveFound)
-                                    response = "\n<" + currentSlave.Id + "N:6:XX" + "\r";
+                                    response = "\n<" + currentSlave.Id + "N:6:XX" + "\r\n";
                                
                             }
                             break;
@@ -794,12 +808,13 @@ namespace SerialTunnel
         {
             bool anyDataLogged;
             
-            foreach (SpabusSlave s in slaves)
+            // Copies of the lists are walked, so a caller may add slaves, channels or inputs meanwhile.
+            foreach (SpabusSlave s in slaves.ToArray())
             {
-                foreach (SpabusChannel c in s.channels)
+                foreach (SpabusChannel c in s.channels.ToArray())
                 {
                     anyDataLogged = false;
-                    foreach (Input i in c.inputs)
+                    foreach (Input i in c.inputs.ToArray())
                     {
                         if (i.autoSimEnabled)
                         {
