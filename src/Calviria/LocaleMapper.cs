@@ -662,7 +662,7 @@ namespace Calviria
 
 		switch (c) {
 		  case 12532: // ヴ
-		    t_str += Convert.ToChar(65385).ToString() + Convert.ToChar(65438);
+		    t_str += Convert.ToChar(65395).ToString() + Convert.ToChar(65438);
 		    break;
 		case 12460: // ガ
 			t_str += Convert.ToChar(65398).ToString() + Convert.ToChar(65438);
@@ -781,7 +781,7 @@ namespace Calviria
 			if (com == 1){
 				switch (t_c1)
 				{
-				case 65385: // ヴ
+				case 65395: // ヴ
 					t_add += Convert.ToChar(12532);
 					break;
 				case 65398: // ガ
@@ -871,13 +871,11 @@ namespace Calviria
 			// if not, do a straight replacement
 			if (t_add != "")
 			{
-				// Two characters become one here, so the string shrinks by one. The i-- cancels
-				// the i++ below, which keeps the index lined up with the shortened string.
+				// Two characters become one here, so the string shrinks by one, and the loop's i++
+				// moves on to the pair after the combined character.
 				if (i - 1 == 0)
 					t_str = t_add + t_str.Substring(i + 1);
 				else t_str = t_str.Substring(0, i-1) + t_add + t_str.Substring(i + 1);
-
-				i --;
 			}
 			else
 				{
@@ -888,8 +886,6 @@ namespace Calviria
 				if (com == 2)
 					t_str = t_str.Substring(0, i) + Convert.ToChar(12444) + t_str.Substring(i + 1);
 			}
-
-			i ++;
 		}
 
 		return t_str;

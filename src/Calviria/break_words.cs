@@ -106,6 +106,7 @@ namespace Calviria
 			// attribute on the language's map element overrides both.
 			int hlof = 2;
 			if (hasDictionary(in_lang)) hlof=0;
+			if (dicts_doc == null) return hlof;
 
 			XmlNode xn = dicts_doc.DocumentElement.SelectSingleNode("//map[@lang='"+in_lang+"']");
 			if (xn != null)

@@ -47,8 +47,9 @@ namespace Calviria
 		public string get_last_log_data()
 		{
 			Console.Out.Flush();
-			// A log no longer than the header string counts as empty and returns "".
-			if(log.Length < header.Length+1)
+			// A log no longer than the header string, or one that could not be created, counts as
+			// empty and returns "".
+			if(log == null || log.Length < header.Length+1)
 				return "";
 			else
 			{

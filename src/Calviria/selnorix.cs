@@ -248,8 +248,9 @@ namespace Calviria
 		System.Timers.Timer indexing_timer = new System.Timers.Timer();
 		private void  begin_indexing()
 		{
-			// This handler is added on every start, so after several runs each tick calls
-			// on_indexing_timer more than once.
+			// The handler added by an earlier start is removed first, so each tick calls
+			// on_indexing_timer once however many runs there were.
+			indexing_timer.Elapsed -= new System.Timers.ElapsedEventHandler(on_indexing_timer);
 			indexing_timer.Elapsed += new System.Timers.ElapsedEventHandler(on_indexing_timer);
 			_pos = -1;
 			indexing_timer.Interval= 150;			

@@ -236,33 +236,33 @@ make_valid_sys_id(string str)
 		white_string()
 			{
 			return 
-			System.Convert.ToString(9)+
-			System.Convert.ToString(10)+
-			System.Convert.ToString(11)+
-			System.Convert.ToString(12)+
-			System.Convert.ToString(13)+
-			System.Convert.ToString(14)+
-			System.Convert.ToString(32)+
-			System.Convert.ToString(160)+
-			System.Convert.ToString(8232)+
-			System.Convert.ToString(8233)+
-			System.Convert.ToString(4447)+
-			System.Convert.ToString(4448)+
-			System.Convert.ToString(8192)+
-			System.Convert.ToString(8193)+
-			System.Convert.ToString(8194)+
-			System.Convert.ToString(8195)+
-			System.Convert.ToString(8196)+
-			System.Convert.ToString(8197)+
-			System.Convert.ToString(8198)+
-			System.Convert.ToString(8199)+
-			System.Convert.ToString(8200)+
-			System.Convert.ToString(8201)+
-			System.Convert.ToString(8202)+
-			System.Convert.ToString(8203)+
-			System.Convert.ToString(12288)+
-			System.Convert.ToString(12644)+
-			System.Convert.ToString(65440);
+			System.Convert.ToString((char)9)+
+			System.Convert.ToString((char)10)+
+			System.Convert.ToString((char)11)+
+			System.Convert.ToString((char)12)+
+			System.Convert.ToString((char)13)+
+			System.Convert.ToString((char)14)+
+			System.Convert.ToString((char)32)+
+			System.Convert.ToString((char)160)+
+			System.Convert.ToString((char)8232)+
+			System.Convert.ToString((char)8233)+
+			System.Convert.ToString((char)4447)+
+			System.Convert.ToString((char)4448)+
+			System.Convert.ToString((char)8192)+
+			System.Convert.ToString((char)8193)+
+			System.Convert.ToString((char)8194)+
+			System.Convert.ToString((char)8195)+
+			System.Convert.ToString((char)8196)+
+			System.Convert.ToString((char)8197)+
+			System.Convert.ToString((char)8198)+
+			System.Convert.ToString((char)8199)+
+			System.Convert.ToString((char)8200)+
+			System.Convert.ToString((char)8201)+
+			System.Convert.ToString((char)8202)+
+			System.Convert.ToString((char)8203)+
+			System.Convert.ToString((char)12288)+
+			System.Convert.ToString((char)12644)+
+			System.Convert.ToString((char)65440);
 			}//end of function
 
 		public bool
@@ -270,6 +270,7 @@ make_valid_sys_id(string str)
 		{
       switch(v)
         {
+        case 9:
         case 10:
 	    case 11:
 	    case 12:
@@ -306,32 +307,33 @@ make_valid_sys_id(string str)
 		public ArrayList white_array()
 			{
 			ArrayList a = new ArrayList();
-			a.Add(System.Convert.ToString(10));
-			a.Add(System.Convert.ToString(11));
-			a.Add(System.Convert.ToString(12));
-			a.Add(System.Convert.ToString(13));
-			a.Add(System.Convert.ToString(14));
-			a.Add(System.Convert.ToString(32));
-			a.Add(System.Convert.ToString(160));
-			a.Add(System.Convert.ToString(8232));
-			a.Add(System.Convert.ToString(8233));
-			a.Add(System.Convert.ToString(4447));
-			a.Add(System.Convert.ToString(4448));
-			a.Add(System.Convert.ToString(8192));
-			a.Add(System.Convert.ToString(8193));
-			a.Add(System.Convert.ToString(8194));
-			a.Add(System.Convert.ToString(8195));
-			a.Add(System.Convert.ToString(8196));
-			a.Add(System.Convert.ToString(8197));
-			a.Add(System.Convert.ToString(8198));
-			a.Add(System.Convert.ToString(8199));
-			a.Add(System.Convert.ToString(8200));
-			a.Add(System.Convert.ToString(8201));
-			a.Add(System.Convert.ToString(8202));
-			a.Add(System.Convert.ToString(8203));
-			a.Add(System.Convert.ToString(12288));
-			a.Add(System.Convert.ToString(12644));
-			a.Add(System.Convert.ToString(65440));
+			a.Add(System.Convert.ToString((char)9));
+			a.Add(System.Convert.ToString((char)10));
+			a.Add(System.Convert.ToString((char)11));
+			a.Add(System.Convert.ToString((char)12));
+			a.Add(System.Convert.ToString((char)13));
+			a.Add(System.Convert.ToString((char)14));
+			a.Add(System.Convert.ToString((char)32));
+			a.Add(System.Convert.ToString((char)160));
+			a.Add(System.Convert.ToString((char)8232));
+			a.Add(System.Convert.ToString((char)8233));
+			a.Add(System.Convert.ToString((char)4447));
+			a.Add(System.Convert.ToString((char)4448));
+			a.Add(System.Convert.ToString((char)8192));
+			a.Add(System.Convert.ToString((char)8193));
+			a.Add(System.Convert.ToString((char)8194));
+			a.Add(System.Convert.ToString((char)8195));
+			a.Add(System.Convert.ToString((char)8196));
+			a.Add(System.Convert.ToString((char)8197));
+			a.Add(System.Convert.ToString((char)8198));
+			a.Add(System.Convert.ToString((char)8199));
+			a.Add(System.Convert.ToString((char)8200));
+			a.Add(System.Convert.ToString((char)8201));
+			a.Add(System.Convert.ToString((char)8202));
+			a.Add(System.Convert.ToString((char)8203));
+			a.Add(System.Convert.ToString((char)12288));
+			a.Add(System.Convert.ToString((char)12644));
+			a.Add(System.Convert.ToString((char)65440));
 			return a;
 			}//end of function
 		
@@ -366,8 +368,9 @@ make_valid_sys_id(string str)
 				if(!matched_space)   //we don't want to give non-space characters to the regular expression
 					{
 					// A non-space character resets the flag, so the next run gets its own pattern.
+					// It is escaped, so a period or bracket matches itself.
 					gave_w_expr = false;
-					out_regxstr += ch;
+					out_regxstr += System.Text.RegularExpressions.Regex.Escape(ch);
 					}
 				} //end of for across the input string
 			return out_regxstr;
@@ -391,7 +394,7 @@ make_valid_sys_id(string str)
 					{
 					switch(v)
 						{
-						case 65: case 79: case 85: case 97: case 103: case 117: return false;
+						case 65: case 79: case 85: case 97: case 111: case 117: return false;
 						default: break;
 						}
 					} //end of German-specific treatment.

@@ -345,6 +345,7 @@ namespace Calviria
 						if(cls[dd-1] == break_class.Space)
 						{
 							cls[dd] = break_class.Ideographic;
+							prev_cls = cls[dd];
 							if(dd > 1)
 							{
 								pb_cls1 = (int)cls[dd-2];
@@ -357,8 +358,8 @@ namespace Calviria
 					}
 					else
 					{
-						// prev_cls is never updated inside the loop, so every lookup uses the
-						// class of the first character as the row.
+						// prev_cls is the class of the last character that is neither a space nor a
+						// combining mark, so the row is the class before any spaces.
 						pb_cls1 = (int)prev_cls;
 						pb_cls2 = (int)cls[dd];
 						Sign[] bb = (Sign[])_b_table[pb_cls1];
@@ -366,9 +367,10 @@ namespace Calviria
 						// An indirect break is only allowed after a space; otherwise it becomes a
 						// no-break.
 						if(assign_break == Sign.Zero)
-							scr_run.Breaks[dd-1] = (prev_cls == break_class.Space) ? Sign.Zero : Sign.Negative;
+							scr_run.Breaks[dd-1] = (cls[dd-1] == break_class.Space) ? Sign.Zero : Sign.Negative;
 						else
 							scr_run.Breaks[dd-1] = assign_break;
+						prev_cls = cls[dd];
 					}
 				}
 				dd++;
@@ -430,7 +432,8 @@ namespace Calviria
 							offset_obj temp_fwo = (offset_obj)str.offsets[fwo_index];
 							running_total += temp_fwo.length;
 							if(temp_fwo.in_dict < 2) just_match = true;
-							if(running_total >= temp_rev.length) break;
+							// The last forward match ends the sum, even when it falls short.
+							if(running_total >= temp_rev.length || fwo_index == str.offsets.Count - 1) break;
 							fwo_index++;
 						}
 						if(just_match &&(running_total == temp_rev.length))
@@ -452,6 +455,9 @@ namespace Calviria
 						// merge.
 						if(temp.start <= temp_rev.start) i_1++;
 						if(temp_rev.start <= temp.start) i_2++;
+						// A reverse match that starts earlier moves only the reverse index; the
+						// forward match is added once, when its own index moves on.
+						if(temp_rev.start < temp.start) continue;
 					}
 					else 
 						i_1++;

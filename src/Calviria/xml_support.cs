@@ -12,6 +12,8 @@ namespace Calviria
 		}
 
 		private ArrayList nodearray = new ArrayList();
+		// One generator for every call, so calls close together in time give different strings.
+		private static Random random = new Random();
 
 		public XmlDocument getxmlobject()
 		{
@@ -32,8 +34,9 @@ namespace Calviria
 				xmldoc.PreserveWhitespace = false;
 				xmldoc.Load(srcfile);
 			}
-			catch(XmlException e)
+			catch(Exception e)
 			{
+				// A file that is missing or can't be read fails like one that doesn't parse.
 				Console.Out.WriteLine("Inner Error xml_load error: " + srcfile + " :: "  + e.Message);
 				return null;
 			}
@@ -72,8 +75,7 @@ namespace Calviria
 			int iRandom;
 			int i=1;
 
-			// A new Random on every call; calls close together in time can give the same string.
-			Random r = new Random();
+			Random r = random;
 
 			while(i <=iCnt)
 			{
