@@ -298,19 +298,19 @@ namespace Selnorix
                                         ((IDisposable)channelNode.Tag).Dispose();
                                 selnorixTreeView.Nodes[0].Nodes.Clear();
                                 // The root element's children, with or without an XML declaration
-                                // or comments before the root.
-                                foreach (XmlElement c1 in document.DocumentElement.ChildNodes  )
+                                // or comments before the root; a comment among them is skipped.
+                                foreach (XmlNode c1 in document.DocumentElement.ChildNodes  )
                                 {
                                   // Children with any other element name are skipped without
                                   // notice, so the loaded tree may be smaller than the file.
                                   switch (c1.Name )
                                   {
                                       case "serial_channel":
-                                          this.addSerialChannel(c1);
+                                          this.addSerialChannel((XmlElement)c1);
                                           break;
 
                                       case "tcp_ip_channel":
-                                          this.addTcpIpChannelNode(c1);
+                                          this.addTcpIpChannelNode((XmlElement)c1);
                                           break;
                                   }        
                                 }

@@ -215,7 +215,7 @@ namespace Selnorix.GUI
         }
 
         for (int i = 0; i < message_list.Count; i++)
-          if (selection_start < message_list[i].EndIndex && selection_start > message_list[i].StartIndex)
+          if (selection_start < message_list[i].EndIndex && selection_start >= message_list[i].StartIndex)
           {
             if (i != selected_message_index && selected_message_index >= 0)
             {

@@ -299,7 +299,9 @@ namespace Selnorix.Protocols
                     }
                     catch (IOException) { } // Desconexão forçada
                     catch (ObjectDisposedException) { } // Desconexão forçada
-                    // Going back to Listening lets the outer loop accept another client.
+                    // The finished client and its stream are closed, and going back to Listening
+                    // lets the outer loop accept another client.
+                    client.Close();
                     raiseConnectionStatusChangedEvent(ConnectionStatus.Listening);
                 }
             }

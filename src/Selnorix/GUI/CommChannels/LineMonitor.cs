@@ -77,11 +77,12 @@ namespace Selnorix.GUI.CommChannels
     }
 
     /// <summary>
-    /// Closing only hides the form and clears both views, so the same monitor instance and its
-    /// channel subscriptions survive for reuse.
+    /// Closing by the user only hides the form and clears both views, so the same monitor instance
+    /// and its channel subscriptions survive for reuse; application exit or shutdown closes it.
     /// </summary>
     private void LineMonitor_FormClosing(object sender, FormClosingEventArgs e)
     {
+      if (e.CloseReason != CloseReason.UserClosing) return;
       Hide();
       richMessageBox1.Clear();
       richMessageBox2.Clear();

@@ -128,16 +128,17 @@ namespace Selnorix.GUI.CommChannels
             this.treeNode.ContextMenuStrip = popUpMenu;
 
             // add TreeNodes of devices: serial modbus and dnp3 servers
-            foreach (XmlElement dev in xmlConfig.ChildNodes)
+            foreach (XmlNode dev in xmlConfig.ChildNodes)
             {
-                // Only these two element names are loaded; any other child is ignored.
+                // Only these two element names are loaded; any other child, a comment among them,
+                // is ignored.
                 switch (dev.Name)
                 {
                     case "modbus_server":
-                        AddModbusServer(dev);
+                        AddModbusServer((XmlElement)dev);
                         break;
                     case "dnp3_server":
-                        AddDnp3Server(dev);
+                        AddDnp3Server((XmlElement)dev);
                         break;
                 }
             }

@@ -4,6 +4,7 @@ namespace Selnorix.GUI.CommChannels
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
+    using System.Net;
     using System.Windows.Forms;
     using System.Xml;
 
@@ -109,6 +110,12 @@ namespace Selnorix.GUI.CommChannels
             {
                 channel.ListeningPort = 20000;
             }
+            // The socket type and server address written by CreateXmlConfiguration; a missing or
+            // invalid one keeps the channel's default.
+            try { channel.Type = (TCPIPCommChannel.TcpIpCommChannelTypes)Enum.Parse(typeof(TCPIPCommChannel.TcpIpCommChannelTypes), xmlConfig.GetAttribute("socket_type")); }
+            catch (Exception) { }
+            try { channel.ServerIpAddress = IPAddress.Parse(xmlConfig.GetAttribute("server_ip_addr")); }
+            catch (Exception) { }
 
             // Adiciona os servidores existentes
             foreach (XmlElement xmlServer in xmlConfig.ChildNodes)
@@ -246,14 +253,14 @@ namespace Selnorix.GUI.CommChannels
         public override XmlElement CreateXmlConfiguration(XmlDocument xmlDocument)
         {
             // Only the socket type, server address and port are written; the XML constructor reads
-            // back only tcp_port and the server child elements.
+            // them back with the server child elements.
             XmlElement xmlChannel = xmlDocument.CreateElement("tcp_ip_channel");
             XmlAttribute xmlType = xmlDocument.CreateAttribute("socket_type");
             xmlType.Value = channel.Type.ToString();
             XmlAttribute xmlServerIpAddress = xmlDocument.CreateAttribute("server_ip_addr");
-            // Throws if ServerIpAddress was never set, because the channel constructor leaves it
+            // Empty while ServerIpAddress was never set, because the channel constructor leaves it
             // null.
-            xmlServerIpAddress.Value = channel.ServerIpAddress.ToString();
+            xmlServerIpAddress.Value = channel.ServerIpAddress == null ? "" : channel.ServerIpAddress.ToString();
             XmlAttribute xmlListeningPort = xmlDocument.CreateAttribute("tcp_port");
             xmlListeningPort.Value = channel.ListeningPort.ToString();
             xmlChannel.Attributes.Append(xmlType);

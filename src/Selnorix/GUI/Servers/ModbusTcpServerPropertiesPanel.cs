@@ -58,13 +58,14 @@ namespace Selnorix.GUI.Servers {
         }
 
         /// <summary>
-        /// Runs on every keystroke. Text that does not parse as UInt16, including an empty or
-        /// negative entry, puts the current address back, so the box cannot be left blank.
+        /// Runs on every keystroke. Text that does not parse as Byte, including an empty or
+        /// negative entry or one past 255, puts the current address back, so the box cannot be
+        /// left blank.
         /// </summary>
         private void addrTextBox_TextChanged(object sender, EventArgs e) {
             try {
-                UInt16 num = UInt16.Parse(addrTextBox.Text);
-                server.Address = (Byte)num;
+                Byte num = Byte.Parse(addrTextBox.Text);
+                server.Address = num;
             } catch (Exception) {
                 addrTextBox.Text = server.Address.ToString();
             }

@@ -39,10 +39,11 @@ namespace Selnorix.Protocols.DNP3
         {
             // Objects stays null when the message carries no object headers.
             ApplicationMessage appMsg = new ApplicationMessage();
-            // Cursor into the buffer; the message occupies buffer[offset .. offset+count).
+            // Cursor into the buffer; the message occupies buffer[offset .. end).
             int crt = offset;
+            int end = offset + count;
 
-            EnsureAvailable(buffer, crt, 2);
+            EnsureAvailable(buffer, end, crt, 2);
             appMsg.applCtrl = new ApplControl(buffer[crt++]);
             appMsg.fc = (ApplFunctionCodes)buffer[crt++];
 
@@ -50,7 +51,7 @@ namespace Selnorix.Protocols.DNP3
             // object headers start right away.
             if (appMsg.fc == ApplFunctionCodes.Response || appMsg.fc == ApplFunctionCodes.UnsolicitedResponse)
             {
-                EnsureAvailable(buffer, crt, 2);
+                EnsureAvailable(buffer, end, crt, 2);
                 appMsg.iin = new InternalIndications();
                 appMsg.iin.FirstOctet = buffer[crt++];
                 appMsg.iin.SecondOctet = buffer[crt++];
@@ -63,7 +64,7 @@ namespace Selnorix.Protocols.DNP3
                 Dnp3ObjectRange obj = new Dnp3ObjectRange();
 
                 // Obtém o grupo e a variação
-                EnsureAvailable(buffer, crt, 3);
+                EnsureAvailable(buffer, end, crt, 3);
                 obj.Group = buffer[crt++];
                 obj.variation = buffer[crt++];
 
@@ -71,7 +72,7 @@ namespace Selnorix.Protocols.DNP3
                 switch (buffer[crt])
                 {
                     case 0x00: // Começa e finaliza com 8 bits
-                        EnsureAvailable(buffer, crt + 1, 2);
+                        EnsureAvailable(buffer, end, crt + 1, 2);
                         obj.QualifierType = QualifierTypes.Range;
                         // With qualifier 0x00 the start and stop indexes are one byte each, for
                         // example 05 0A giving indexes 5 through 10.
@@ -80,7 +81,7 @@ namespace Selnorix.Protocols.DNP3
                         break;
 
                     case 0x01: // Começa e finaliza com 16 bits
-                        EnsureAvailable(buffer, crt + 1, 4);
+                        EnsureAvailable(buffer, end, crt + 1, 4);
                         obj.QualifierType = QualifierTypes.Range;
                         obj.StartIndex = buffer[++crt];
                         // Little-endian 16-bit indexes: bytes 34 12 give a start index of 0x1234.
@@ -108,13 +109,14 @@ namespace Selnorix.Protocols.DNP3
                             case ObjectTypes.InternalIndications:
                                 // A write of internal indications carries one data byte after the
                                 // header.
-                                EnsureAvailable(buffer, crt + 1, 1);
+                                EnsureAvailable(buffer, end, crt + 1, 1);
                                 obj.Data = (byte)buffer[++crt];
                                 break;
                         }
                         break;
 
                     case ApplFunctionCodes.Response:
+                    case ApplFunctionCodes.UnsolicitedResponse:
 
                         switch (obj.Type)
                         {
@@ -125,7 +127,7 @@ namespace Selnorix.Protocols.DNP3
                                     case QualifierTypes.Range:
                                         // Checks that the range is valid and that one byte per
                                         // point is present before the loop reads past crt.
-                                        int points = RangePoints(obj, buffer, crt, 1);
+                                        int points = RangePoints(obj, buffer, end, crt, 1);
                                         obj.Data = new BinaryInput[points];
                                         int j = 0;
                                         for (int i = (int)obj.StartIndex; i <= obj.LastIndex; ++i)
@@ -145,7 +147,7 @@ namespace Selnorix.Protocols.DNP3
                                         // Each point takes three bytes: a flag, then a
                                         // little-endian 16-bit value; for example 01 E8 03 gives
                                         // the value 1000.
-                                        int points = RangePoints(obj, buffer, crt, 3);
+                                        int points = RangePoints(obj, buffer, end, crt, 3);
                                         obj.Data = new AnalogInput16[points];
                                         int j = 0;
                                         for (int i = (int)obj.StartIndex; i <= obj.LastIndex; ++i)
@@ -167,7 +169,7 @@ namespace Selnorix.Protocols.DNP3
                                 switch (obj.QualifierType)
                                 {
                                     case QualifierTypes.Range:
-                                        int points = RangePoints(obj, buffer, crt, 1);
+                                        int points = RangePoints(obj, buffer, end, crt, 1);
                                         obj.Data = new BinaryInputChange[points];
                                         int j = 0;
                                         for (int i = (int)obj.StartIndex; i <= obj.LastIndex; ++i)
@@ -202,20 +204,20 @@ namespace Selnorix.Protocols.DNP3
         }
 
         /// <summary>
-        /// Verifica se o buffer contém os bytes indicados.
+        /// Verifica se o buffer contém os bytes indicados, antes do fim da mensagem.
         /// </summary>
-        private static void EnsureAvailable(byte[] buffer, int first, long length)
+        private static void EnsureAvailable(byte[] buffer, int end, int first, long length)
         {
             // The sum is done as long so a large range times its point size cannot overflow and
             // pass the check.
-            if (first < 0 || (long)first + length > buffer.Length)
+            if (first < 0 || (long)first + length > Math.Min(end, buffer.Length))
                 throw new ParsingException("Message too short");
         }
 
         /// <summary>
         /// Retorna a quantidade de pontos da faixa e verifica se os dados cabem no buffer.
         /// </summary>
-        private static int RangePoints(Dnp3ObjectRange obj, byte[] buffer, int crt, int bytesPerPoint)
+        private static int RangePoints(Dnp3ObjectRange obj, byte[] buffer, int end, int crt, int bytesPerPoint)
         {
             // A reversed range would make the point count zero or negative.
             if (obj.LastIndex < obj.StartIndex)
@@ -223,7 +225,7 @@ namespace Selnorix.Protocols.DNP3
             // Both ends are inclusive: indexes 3 through 7 give 5 points.
             long points = (long)obj.LastIndex - (long)obj.StartIndex + 1;
             // The point data starts at crt + 1, the byte after the last header byte.
-            EnsureAvailable(buffer, crt + 1, points * bytesPerPoint);
+            EnsureAvailable(buffer, end, crt + 1, points * bytesPerPoint);
             return (int)points;
         }
     }

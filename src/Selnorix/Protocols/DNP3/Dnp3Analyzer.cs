@@ -94,7 +94,7 @@ namespace Selnorix.Protocols.DNP3 {
 			if (dataLinkFrame == null) return false;
 			
 			// Spans are given as byte offset and length: start 0-1, length 2, control 3,
-			// destination 4-5.
+			// destination 4-5, source 6-7, header CRC 8-9.
 			if (IdentifyFrameStart)
 				frame.Add(new FrameComponent(0, 2, "DNP3 Start: ", FrameStartBackColor, FrameStartForeColor));
 			if (IdentifyFrameLength)
@@ -113,10 +113,10 @@ namespace Selnorix.Protocols.DNP3 {
 			if (IdentifyDestination)
 				frame.Add(new FrameComponent(4, 2, "To:" + dataLinkFrame.destination+" ", DestinationBackColor, DestinationForeColor));
 			if (IdentifySource)
-				frame.Add(new FrameComponent(4, 2, "From:" + dataLinkFrame.destination + " ", SourceBackColor, SourceForeColor));
+				frame.Add(new FrameComponent(6, 2, "From:" + dataLinkFrame.source + " ", SourceBackColor, SourceForeColor));
 
 			if (dataLinkFrame.header_crc != dataLinkFrame.expected_header_crc) {
-				frame.Add(new FrameComponent(4, 2, "WRONG CRC, expected 0x" + dataLinkFrame.expected_header_crc + " ", ErrorBackColor, ErrorForeColor));
+				frame.Add(new FrameComponent(8, 2, "WRONG CRC, expected 0x" + dataLinkFrame.expected_header_crc.ToString("X4") + " ", ErrorBackColor, ErrorForeColor));
 			}
 
 			return true;

@@ -156,6 +156,8 @@ namespace Selnorix.Protocols.MODBUS {
 					}
 					// Byte count rounds bits up to whole bytes: 10 coils need 2 bytes.
 					out_buff[ptr++] = (byte) ((master_request.PointsCount+7)/8);
+					// The data bytes start cleared, so the padding bits of the last one are zero.
+					Array.Clear(out_buff, ptr, out_buff[ptr-1]);
 					// Coil i goes to bit i%8 of byte i/8, least significant bit first; each bit is
 					// set or cleared, so leftover data in the buffer does not leak into the reply.
 					for (int i=0, j=master_request.StartPoint; i<master_request.PointsCount; i++, j++) {
@@ -179,8 +181,6 @@ namespace Selnorix.Protocols.MODBUS {
 						TcpLength = (ushort) (ptr-6);
 					}
 
-					// Pending bits past PointsCount in the last byte keep whatever out_buff held
-					// before.
 					channel.Put(out_buff, 0, ptr);
 
 					break;
@@ -191,6 +191,7 @@ namespace Selnorix.Protocols.MODBUS {
 						return;
 					}
 					out_buff[ptr++] = (byte) ((master_request.PointsCount+7)/8);
+					Array.Clear(out_buff, ptr, out_buff[ptr-1]);
 					for (int i=0, j=master_request.StartPoint; i<master_request.PointsCount; i++, j++) {
 						if (discreteInputMap[j].State) {
 							out_buff[ptr+(i/8)] |= (byte) (1<<(i%8));
@@ -287,7 +288,8 @@ namespace Selnorix.Protocols.MODBUS {
 					break;
 				
 				default:
-					Exception(master_request, 2);
+					// Function code 0, the one left below 7: illegal function.
+					Exception(master_request, 1);
 					break;
 			}
 		}
