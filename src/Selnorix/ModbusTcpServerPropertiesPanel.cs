@@ -58,9 +58,9 @@ namespace Selnorix
 		}
 
 		/// <summary>
-		/// Any text byte.Parse rejects, including an empty box or a value past 255, is replaced at once with the
-		/// stored address; that reassignment raises TextChanged again but parses, so it stops
-		/// there.
+		/// Any text byte.Parse rejects, including an empty box or a value past 255, is replaced at
+		/// once with the stored address; that reassignment raises TextChanged again but parses, so
+		/// it stops there.
 		/// </summary>
 		private void addrTextBox_TextChanged(object sender, EventArgs e)
 		{
