@@ -192,12 +192,20 @@ namespace Selnorix.Tests
             server.BinaryInputsMap.Add(new BinaryInput(1, "", false, EventClasses.Class0));
         }
 
+        /// <summary>The reply of one segment, without the transport header.</summary>
         byte[] Ask(params byte[] application)
+        {
+            byte[] reply = AskLong(application);
+            Assert.Single(channel.Sent);
+            return reply;
+        }
+
+        /// <summary>A response of several segments, without the transport headers.</summary>
+        byte[] AskLong(params byte[] application)
         {
             channel.Sent.Clear();
             channel.Receive(Dnp3Master.Request(4, application));
-            byte[] data = Dnp3Master.UserData(Assert.Single(channel.Sent));
-            return data.Skip(1).ToArray(); // without the transport header
+            return channel.Sent.SelectMany(f => Dnp3Master.UserData(f).Skip(1)).ToArray();
         }
 
         [Fact]
@@ -213,14 +221,6 @@ namespace Selnorix.Tests
             channel.Receive(Dnp3Master.Request(4, 0xC1, 0x00)); // the master's confirm gets no answer
             Assert.Empty(channel.Sent);
             Assert.Equal(new byte[] { 0xC1, 0x81, 0x80, 0x00 }, Ask(readClasses123));
-        }
-
-        /// <summary>A response of several segments, without the transport headers.</summary>
-        byte[] AskLong(params byte[] application)
-        {
-            channel.Sent.Clear();
-            channel.Receive(Dnp3Master.Request(4, application));
-            return channel.Sent.SelectMany(f => Dnp3Master.UserData(f).Skip(1)).ToArray();
         }
 
         [Fact]
