@@ -602,8 +602,7 @@ namespace SerialTunnel
         private void respondSpabusRequest()
         {
             string response="";
-            bool slaveFound, channelFound, someInputDataNotFound;
-            Input currentInput;
+            bool channelNotFound, inputNotFound, someInputDataNotFound;
             
             foreach(SpabusSlave currentSlave in slaves)
             {
@@ -628,20 +627,16 @@ namespace SerialTunnel
                             }    
                             else
                             {
-                                // True here means no channel matched. It is cleared when the
-                                // requested channel is found.
-                                slaveFound = true;
+                                channelNotFound = true;
                                 foreach (SpabusChannel currentChannel in currentSlave.channels)
                                 {
                                     if (currentChannel.number == spabusRequest.firstChannel)
                                     {
-                                        slaveFound = false;
+                                        channelNotFound = false;
                                         switch (spabusRequest.dataType)
                                         {
-                                            // Identification reply with a fixed text. The first
-                                            // assignment is overwritten by the next line.
+                                            // Identification reply with a fixed text.
                                             case 'F':
-                                                response = "<"+currentSlave.Id+"D:Arthas v01:";
                                                 response = "\n<" + currentSlave.Id + "D:Arthas v01:" + calculateCheckSum("<" + currentSlave.Id + "D:Arthas v01:") +"\r\n";
                                                 break;
                                             case 'I':
@@ -662,17 +657,16 @@ namespace SerialTunnel
                                                     someInputDataNotFound = false;
                                                     for (int iter = spabusRequest.firstData; iter <= spabusRequest.lastData; iter++)
                                                     {
-                                                        channelFound = true;
+                                                        inputNotFound = true;
                                                         foreach (Input input in currentChannel.inputs)
                                                         {
-                                                            currentInput = (Input)input;
-                                                            if ((uint)currentInput.Address == (uint)iter)
+                                                            if (input.Address == (uint)iter)
                                                             {
-                                                                channelFound = false;
+                                                                inputNotFound = false;
                                                                 break;
                                                             }
                                                         }
-                                                        if (channelFound)
+                                                        if (inputNotFound)
                                                         {
                                                             someInputDataNotFound = true;
                                                             break;
@@ -692,8 +686,7 @@ namespace SerialTunnel
                                                         {
                                                             foreach (Input input in currentChannel.inputs)
                                                             {
-                                                                currentInput = (Input)input;
-                                                                if ((uint)currentInput.Address == (uint)iter)
+                                                                if (input.Address == (uint)iter)
                                                                 {
                                                                     // decPoints gives the maximum number of decimals,
                                                                     // and trailing zeros are dropped. With decPoints 2
@@ -701,9 +694,9 @@ namespace SerialTunnel
                                                                     // 3.0 gives "3". With decPoints 0, "0." gives "3"
                                                                     // for 3.4.
                                                                     string decPointFormat = "0.";
-                                                                    for (int decsFormatCounter = 0; decsFormatCounter < (uint)currentInput.decPoints; decsFormatCounter++)
+                                                                    for (int decsFormatCounter = 0; decsFormatCounter < input.decPoints; decsFormatCounter++)
                                                                         decPointFormat += '#';
-                                                                    response += currentInput.Value.ToString(decPointFormat, CultureInfo.InvariantCulture);
+                                                                    response += input.Value.ToString(decPointFormat, CultureInfo.InvariantCulture);
                                                                     // No '/' follows the last requested address.
                                                                     if (iter < spabusRequest.lastData)
                                                                         response += '/';
@@ -723,7 +716,7 @@ namespace SerialTunnel
                                     }
                                 }
                                 // The requested channel does not exist on this slave.
-                                if (slaveFound)
+                                if (channelNotFound)
                                     response = "\n<" + currentSlave.Id + "N:6:XX" + "\r\n";
                                
                             }
