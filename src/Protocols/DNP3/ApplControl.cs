@@ -51,7 +51,7 @@ namespace Protocols.DNP3
         // Values
         public int SEQ   
         {
-            get { return (int)(octet & 0x0F); }
+            get { return octet & 0x0F; }
             // Expects 0 to 15. The flag bits are kept and value is ORed in unmasked, so SEQ = 3 on
             // 0xC5 gives 0xC3.
             set { octet = (byte)((octet & 0xF0) | value); }

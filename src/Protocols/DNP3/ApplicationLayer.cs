@@ -48,7 +48,7 @@ namespace Protocols.DNP3
             }
 
             // Processing the Application Objects
-            while (index < (count + offset))
+            while (index < end)
             {
                 // Group, variation and qualifier must all be present before any header is read.
                 EnsureAvailable(index, 3, end);
@@ -137,7 +137,7 @@ namespace Protocols.DNP3
                                         // Rejects a reversed range and needs one octet per point.
                                         // For example, range 0..7 needs 8 octets after index.
                                         EnsureRange(aObject, index, 1, end);
-                                        aObject.Data = new BinaryInput[(uint)(aObject.LastIndex - aObject.StartIndex + 1)];
+                                        aObject.Data = new BinaryInput[aObject.LastIndex - aObject.StartIndex + 1];
                                            
                                         
                                         int dataIndex = 0;
@@ -157,7 +157,7 @@ namespace Protocols.DNP3
                                         // value. For example, 01 E8 03 gives flag 0x01 and value
                                         // 1000.
                                         EnsureRange(aObject, index, 3, end);
-                                        aObject.Data = new AnalogInput16[(uint)(aObject.LastIndex - aObject.StartIndex + 1)];
+                                        aObject.Data = new AnalogInput16[aObject.LastIndex - aObject.StartIndex + 1];
                                         byte flag;
                                         ushort value;    
 
@@ -178,7 +178,7 @@ namespace Protocols.DNP3
                                     if (aObject.QualifierType == QualifierTypes.Range)
                                     {
                                         EnsureRange(aObject, index, 1, end);
-                                        aObject.Data = new BinaryInputChange[(uint)(aObject.LastIndex - aObject.StartIndex + 1)];
+                                        aObject.Data = new BinaryInputChange[aObject.LastIndex - aObject.StartIndex + 1];
                                            
                                         
                                         int dataIndex = 0;
@@ -199,7 +199,7 @@ namespace Protocols.DNP3
 
                     default:
                         // Unknown or unimplemented function code
-                        index = count + offset;
+                        index = end;
                         break;
                 }
 

@@ -32,7 +32,7 @@ namespace Protocols.DNP3
             {
                 // Masking a byte with 255 changes nothing; the result is the byte widened to 16
                 // bits.
-                ushort low_index = (ushort)((byte)255 & (byte)octet);
+                ushort low_index = (ushort)((byte)255 & octet);
                 ushort high_index = (ushort)(crc ^ low_index);
                 // Reflected table step: the low byte of crc XOR the input byte picks the table
                 // entry, and the register shifts right by 8.

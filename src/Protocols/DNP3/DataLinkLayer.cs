@@ -118,7 +118,7 @@ namespace Protocols.DNP3
             this.Data = new Mutex();
             this.RemoteDataLinkConfirm = new Mutex();
             // In milliseconds.
-            this.DATA_LINK_COMFIRM_TIMEOUT = 1000;
+            this.DATA_LINK_CONFIRM_TIMEOUT = 1000;
             outBuffer = new byte[512];
 
             // Data starts owned by the constructing thread.
@@ -151,7 +151,7 @@ namespace Protocols.DNP3
         private int crc_start_index;
         private int crc_byte_count;
 
-        public int DATA_LINK_COMFIRM_TIMEOUT;
+        public int DATA_LINK_CONFIRM_TIMEOUT;
 
         private bool expected_fcb;
         private bool current_fcb;
@@ -168,8 +168,8 @@ namespace Protocols.DNP3
 
         private void goToInitialState(object dummy)
         {
-            // -1 stops the timer. The period argument has no effect while it is stopped.
-            charTimeoutTimer.Change(-1, charTimeout);
+            // An infinite due time stops the timer. The period argument has no effect while it is stopped.
+            charTimeoutTimer.Change(Timeout.Infinite, charTimeout);
             state = STATE_INITIAL;
         }
         private void physicalChannel_MessageArrivedEvent(object sender, byte[] data)
@@ -180,7 +180,7 @@ namespace Protocols.DNP3
         public void process(byte[] data, int offset, int count)
         {
             // The timer is stopped when each chunk arrives. Nothing here arms it again.
-            charTimeoutTimer.Change(-1, charTimeout);
+            charTimeoutTimer.Change(Timeout.Infinite, charTimeout);
 
             byte b;
 

@@ -80,7 +80,7 @@ namespace Protocols.DNP3
             // Ten frame buffers are pre-allocated and reused, selected through current_frame.
             frames = new DataLinkFrame[10];
             frameFormatter = new FrameFormatter();
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < frames.Length; i++)
                 frames[i] = new DataLinkFrame();
 
             current_frame = 0;
@@ -125,9 +125,8 @@ namespace Protocols.DNP3
             // internal indications
             if (response.iin != null) {
                 string iinStr = "IIN: ";
-                // Only the 14 named indications are checked, which matches the size of
-                // INTERNAL_INDICATIONS.
-                for (int i = 0; i < 14; i++) {
+                // Only the named indications are checked.
+                for (int i = 0; i < INTERNAL_INDICATIONS.Length; i++) {
                     if (response.iin[i]) {
                         iinStr += INTERNAL_INDICATIONS[i] + ", ";
                     }

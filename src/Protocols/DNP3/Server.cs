@@ -242,9 +242,8 @@ namespace Protocols.DNP3
                     }
                 case ApplFunctionCodes.Write:
                     {
-                        foreach (Dnp3Object dnp3_obj in message.objects)
+                        foreach (Dnp3Object o in message.objects)
                         {
-                            Dnp3Object o = dnp3_obj;
                             switch (o.Type)
                             {
                                 case ObjectTypes.InternalIndications: //IIN
@@ -280,7 +279,7 @@ namespace Protocols.DNP3
             }
 
             outBuffer[0] = applCtrl.Octet; /* Application Control */
-            outBuffer[1] = 0x81; /* Response, FIN bit, NOT CON bit, UNS bit */
+            outBuffer[1] = (byte)ApplFunctionCodes.Response;
             outBuffer[2] = internal_indications.FirstOctet;
             outBuffer[3] = internal_indications.SecondOctet;
 
@@ -295,7 +294,7 @@ namespace Protocols.DNP3
             int eventsLeft = eventList.Count;
             int numberOfEvents = 0;
 
-            int start_of_events_numer = outBuffer_index + 3; /* Obj + Var + Qualifier */
+            int start_of_events_number = outBuffer_index + 3; /* Obj + Var + Qualifier */
 
             for (int i = 0; i < eventList.Count; ++i)
             {
@@ -332,7 +331,7 @@ namespace Protocols.DNP3
             if (numberOfEvents > 0)
             {
                 //Number Of events
-                outBuffer[start_of_events_numer] = (byte)numberOfEvents;
+                outBuffer[start_of_events_number] = (byte)numberOfEvents;
             }
             return outBuffer_index;
         }
@@ -343,7 +342,7 @@ namespace Protocols.DNP3
 
             message[0] = 0xC0; //First transport function header, FIN bit is 1, FIR bit is 1
             message[0] |= (byte)(received_sequence); //add squence number
-            message[1] = 0x81; //Response, FIN bit, NOT CON bit, UNS bit
+            message[1] = (byte)ApplFunctionCodes.Response;
             message[2] = internal_indications.FirstOctet;
             message[3] = internal_indications.SecondOctet;
 
