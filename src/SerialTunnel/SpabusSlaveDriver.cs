@@ -118,9 +118,9 @@ namespace SerialTunnel
             resetRequestProcessingVariables();
             
 
-            // A due time of -1 disables the timer. It is armed again only by the next chunk that
+            // An infinite due time disables the timer. It is armed again only by the next chunk that
             // leaves a frame open.
-            charTimeoutTimer.Change(-1, charTimeout);
+            charTimeoutTimer.Change(Timeout.Infinite, charTimeout);
             Console.WriteLine("TimeOut");
         }
         
@@ -134,7 +134,7 @@ namespace SerialTunnel
         {
             // Stops the inter-character timeout while this chunk is parsed. It is re-armed at the
             // end only if a frame is still in progress.
-            charTimeoutTimer.Change(-1, -1);
+            charTimeoutTimer.Change(Timeout.Infinite, Timeout.Infinite);
             
             string receivedData = serialPort.ReadExisting();
             raiseDataReceivedEvent( new SerialDataEventArgs(receivedData));
