@@ -39,7 +39,7 @@ namespace Selnorix
             dataGridView.Columns.AddRange(new DataGridViewColumn[] { IdCol, DescriptorCol, ValueCol, EventClassCol });
 
             addPointButton.Click += new System.EventHandler(addPointButton_Click);
-            removePoimtButton.Click += new System.EventHandler(removePoimtButton_Click);
+            removePointButton.Click += new System.EventHandler(removePointButton_Click);
         }
 
         private void addPointButton_Click(object sender, System.EventArgs e)
@@ -47,7 +47,7 @@ namespace Selnorix
             ainlist.Add(new AnalogInput16((uint)ainlist.Count, ""));
         }
 
-        private void removePoimtButton_Click(object sender, System.EventArgs e)
+        private void removePointButton_Click(object sender, System.EventArgs e)
         {
             if (ainlist.Count > 0)
                 ainlist.RemoveAt(ainlist.Count - 1);

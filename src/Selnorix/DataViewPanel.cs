@@ -11,7 +11,7 @@ namespace Selnorix.UI
         TableLayoutPanel tlp;
         protected DataGridView dataGridView;
         protected Button addPointButton;
-        protected Button removePoimtButton;
+        protected Button removePointButton;
 
         public DataViewPanel()
         {
@@ -34,14 +34,14 @@ namespace Selnorix.UI
             addPointButton.AutoSize = true;
             addPointButton.Text = "Add Point";
 
-            removePoimtButton = new Button();
-            removePoimtButton.AutoSize = true;
-            removePoimtButton.Text = "Remove Point";
+            removePointButton = new Button();
+            removePointButton.AutoSize = true;
+            removePointButton.Text = "Remove Point";
 
             tlp.Controls.Add(dataGridView, 0, 0);
             tlp.SetRowSpan(dataGridView, 3);
             tlp.Controls.Add(addPointButton, 1, 0);
-            tlp.Controls.Add(removePoimtButton, 1, 1);
+            tlp.Controls.Add(removePointButton, 1, 1);
 
             Controls.Add(tlp);
         }

@@ -18,7 +18,7 @@ namespace Selnorix
 			// points.
 			dataGridView.DataSource = this.binding_list;
 			addPointButton.Click += new System.EventHandler(addPointButton_Click);
-			this.removePoimtButton.Click += new System.EventHandler(this.removePoimtButton_Click);
+			this.removePointButton.Click += new System.EventHandler(this.removePointButton_Click);
 		}
 
 		private void addPointButton_Click(object sender, EventArgs e)
@@ -27,7 +27,7 @@ namespace Selnorix
 			binding_list.Add(new DiscreteInput((UInt16)binding_list.Count, "", false));
 		}
 
-		private void removePoimtButton_Click(object sender, EventArgs e)
+		private void removePointButton_Click(object sender, EventArgs e)
 		{
 			if (binding_list.Count > 0)
 				binding_list.RemoveAt(binding_list.Count - 1);

@@ -21,7 +21,7 @@ namespace Selnorix
 			this.binding_list = binding_list;
 			dataGridView.DataSource = this.binding_list;
 			addPointButton.Click += new System.EventHandler(addPointButton_Click);
-			this.removePoimtButton.Click += new System.EventHandler(this.removePoimtButton_Click);
+			this.removePointButton.Click += new System.EventHandler(this.removePointButton_Click);
 		}
 
 		private void addPointButton_Click(object sender, EventArgs e)
@@ -29,7 +29,7 @@ namespace Selnorix
 			binding_list.Add(new InputRegister((UInt16)binding_list.Count, "", 0));
 		}
 
-		private void removePoimtButton_Click(object sender, EventArgs e)
+		private void removePointButton_Click(object sender, EventArgs e)
 		{
 			// Guard: RemoveAt throws on an empty list.
 			if (binding_list.Count > 0)
