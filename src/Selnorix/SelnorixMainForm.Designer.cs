@@ -48,7 +48,7 @@ namespace Selnorix
             this.selnorixTreeImageList = new System.Windows.Forms.ImageList(this.components);
             this.imageList2 = new System.Windows.Forms.ImageList(this.components);
             this.propertiesTab = new System.Windows.Forms.TabControl();
-            this.properiesTabPage = new System.Windows.Forms.TabPage();
+            this.propertiesTabPage = new System.Windows.Forms.TabPage();
             this.bottomStatusStrip = new System.Windows.Forms.StatusStrip();
             this.bottomStatusLabel = new System.Windows.Forms.ToolStripStatusLabel();
             this.channelPopUpMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
@@ -66,10 +66,10 @@ namespace Selnorix
             this.mainTabControl = new System.Windows.Forms.TabControl();
             this.dnp3DriverPopUp = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.addDnp3SlaveOption = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripMenuItem5 = new System.Windows.Forms.ToolStripMenuItem();
-            this.lanSniferPopUp = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.toolStripMenuItem3 = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripMenuItem4 = new System.Windows.Forms.ToolStripMenuItem();
+            this.removeDnp3DriverMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.lanSnifferPopUp = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.addDnp3AnalyzerMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.deleteComSnifferMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.dnp3AnalyzerPopUp = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.addDNP3ServerStrip = new System.Windows.Forms.ToolStripMenuItem();
             this.removeAnalyzerStrip = new System.Windows.Forms.ToolStripMenuItem();
@@ -84,7 +84,7 @@ namespace Selnorix
             this.mainSplitContainer.SuspendLayout();
             this.tableLayoutPanel1.SuspendLayout();
             this.dnp3DriverPopUp.SuspendLayout();
-            this.lanSniferPopUp.SuspendLayout();
+            this.lanSnifferPopUp.SuspendLayout();
             this.dnp3AnalyzerPopUp.SuspendLayout();
             #region mainSplitContainer
 
@@ -178,7 +178,7 @@ namespace Selnorix
 
 
             #region PropertiesTab
-            this.propertiesTab.Controls.Add(this.properiesTabPage);
+            this.propertiesTab.Controls.Add(this.propertiesTabPage);
             this.propertiesTab.Dock = System.Windows.Forms.DockStyle.Fill;
             this.propertiesTab.Location = new System.Drawing.Point(3, 247);
             this.propertiesTab.Name = "propertiesTab";
@@ -186,13 +186,13 @@ namespace Selnorix
             this.propertiesTab.Size = new System.Drawing.Size(232, 270);
             this.propertiesTab.TabIndex = 6;
             
-            this.properiesTabPage.BackColor = System.Drawing.SystemColors.Control;
-            this.properiesTabPage.Location = new System.Drawing.Point(4, 22);
-            this.properiesTabPage.Name = "properiesTabPage";
-            this.properiesTabPage.Padding = new System.Windows.Forms.Padding(3);
-            this.properiesTabPage.Size = new System.Drawing.Size(224, 244);
-            this.properiesTabPage.TabIndex = 0;
-            this.properiesTabPage.Text = "Properties";
+            this.propertiesTabPage.BackColor = System.Drawing.SystemColors.Control;
+            this.propertiesTabPage.Location = new System.Drawing.Point(4, 22);
+            this.propertiesTabPage.Name = "propertiesTabPage";
+            this.propertiesTabPage.Padding = new System.Windows.Forms.Padding(3);
+            this.propertiesTabPage.Size = new System.Drawing.Size(224, 244);
+            this.propertiesTabPage.TabIndex = 0;
+            this.propertiesTabPage.Text = "Properties";
             #endregion
 
             #region statusStrip
@@ -317,7 +317,7 @@ namespace Selnorix
             #region DNP3Driver Popup Menu
             this.dnp3DriverPopUp.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.addDnp3SlaveOption,
-            this.toolStripMenuItem5});
+            this.removeDnp3DriverMenuItem});
             this.dnp3DriverPopUp.Name = "contextMenuStripArthas";
             this.dnp3DriverPopUp.Size = new System.Drawing.Size(163, 48);
             
@@ -328,33 +328,33 @@ namespace Selnorix
             this.addDnp3SlaveOption.Size = new System.Drawing.Size(162, 22);
             this.addDnp3SlaveOption.Text = "Add DNP3 Slave";
             this.addDnp3SlaveOption.Click += new System.EventHandler(this.addDnp3SlaveOption_Click);
-            this.toolStripMenuItem5.ImageTransparentColor = System.Drawing.Color.White;
-            this.toolStripMenuItem5.Name = "toolStripMenuItem5";
-            this.toolStripMenuItem5.Size = new System.Drawing.Size(162, 22);
-            this.toolStripMenuItem5.Text = "Remove Driver";
+            this.removeDnp3DriverMenuItem.ImageTransparentColor = System.Drawing.Color.White;
+            this.removeDnp3DriverMenuItem.Name = "removeDnp3DriverMenuItem";
+            this.removeDnp3DriverMenuItem.Size = new System.Drawing.Size(162, 22);
+            this.removeDnp3DriverMenuItem.Text = "Remove Driver";
             #endregion
 
             #region LAN Sniffer Popup Menu
-            this.lanSniferPopUp.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem3,
-            this.toolStripMenuItem4});
-            this.lanSniferPopUp.Name = "contextMenuStripArthas";
-            this.lanSniferPopUp.Size = new System.Drawing.Size(187, 48);
+            this.lanSnifferPopUp.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.addDnp3AnalyzerMenuItem,
+            this.deleteComSnifferMenuItem});
+            this.lanSnifferPopUp.Name = "contextMenuStripArthas";
+            this.lanSnifferPopUp.Size = new System.Drawing.Size(187, 48);
             
-            this.toolStripMenuItem3.Image = global::Selnorix.Properties.Resources.tcpcom;
-            this.toolStripMenuItem3.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-            this.toolStripMenuItem3.ImageTransparentColor = System.Drawing.Color.White;
-            this.toolStripMenuItem3.Name = "toolStripMenuItem3";
-            this.toolStripMenuItem3.Size = new System.Drawing.Size(186, 22);
-            this.toolStripMenuItem3.Text = "Add \"DNP3\" Analyzer";
+            this.addDnp3AnalyzerMenuItem.Image = global::Selnorix.Properties.Resources.tcpcom;
+            this.addDnp3AnalyzerMenuItem.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+            this.addDnp3AnalyzerMenuItem.ImageTransparentColor = System.Drawing.Color.White;
+            this.addDnp3AnalyzerMenuItem.Name = "addDnp3AnalyzerMenuItem";
+            this.addDnp3AnalyzerMenuItem.Size = new System.Drawing.Size(186, 22);
+            this.addDnp3AnalyzerMenuItem.Text = "Add \"DNP3\" Analyzer";
             
-            this.toolStripMenuItem4.ImageTransparentColor = System.Drawing.Color.White;
-            this.toolStripMenuItem4.Name = "toolStripMenuItem4";
-            this.toolStripMenuItem4.Size = new System.Drawing.Size(186, 22);
-            this.toolStripMenuItem4.Text = "Delete COM Sniffer";
+            this.deleteComSnifferMenuItem.ImageTransparentColor = System.Drawing.Color.White;
+            this.deleteComSnifferMenuItem.Name = "deleteComSnifferMenuItem";
+            this.deleteComSnifferMenuItem.Size = new System.Drawing.Size(186, 22);
+            this.deleteComSnifferMenuItem.Text = "Delete COM Sniffer";
             #endregion
 
-            #region DNP3 Analyzer Poporup Menu Strip
+            #region DNP3 Analyzer Popup Menu Strip
             this.dnp3AnalyzerPopUp.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.addDNP3ServerStrip,
             this.removeAnalyzerStrip});
@@ -403,7 +403,7 @@ namespace Selnorix
             this.mainSplitContainer.ResumeLayout(false);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.dnp3DriverPopUp.ResumeLayout(false);
-            this.lanSniferPopUp.ResumeLayout(false);
+            this.lanSnifferPopUp.ResumeLayout(false);
             this.dnp3AnalyzerPopUp.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -423,7 +423,7 @@ namespace Selnorix
         private ToolStripMenuItem deleteDriverMenuItem;
         private TabControl propertiesTab;
         private ImageList imageList2;
-        private TabPage properiesTabPage;
+        private TabPage propertiesTabPage;
         private ContextMenuStrip arthasPopUpMenuStrip;
         private ToolStripMenuItem addComMenuItem;
         private StatusStrip bottomStatusStrip;
@@ -438,12 +438,12 @@ namespace Selnorix
         private TableLayoutPanel tableLayoutPanel1;
         private ContextMenuStrip dnp3DriverPopUp;
         private ToolStripMenuItem addDnp3SlaveOption;
-        private ToolStripMenuItem toolStripMenuItem5;
+        private ToolStripMenuItem removeDnp3DriverMenuItem;
         private TabControl mainTabControl;
         private ToolStripMenuItem addTcpIpChannelMenuItem;
-        private ContextMenuStrip lanSniferPopUp;
-        private ToolStripMenuItem toolStripMenuItem3;
-        private ToolStripMenuItem toolStripMenuItem4;
+        private ContextMenuStrip lanSnifferPopUp;
+        private ToolStripMenuItem addDnp3AnalyzerMenuItem;
+        private ToolStripMenuItem deleteComSnifferMenuItem;
         private ContextMenuStrip dnp3AnalyzerPopUp;
         private ToolStripMenuItem addDNP3ServerStrip;
         private ToolStripMenuItem removeAnalyzerStrip;

@@ -41,14 +41,14 @@ namespace Selnorix
             if (e.Node.Level == 0)
             {
                 // desde el root mostrar blanco
-                properiesTabPage.Controls.Clear();
+                propertiesTabPage.Controls.Clear();
             }
             else {
                 // desde el item seleccionado siempre y cuando su propertypanel exista
                 if (e.Node.Tag != null && ((SelnorixNode)(e.Node.Tag)).PropertiesPanel != null)
                 {
-                    properiesTabPage.Controls.Clear();
-                    properiesTabPage.Controls.Add(((SelnorixNode)(e.Node.Tag)).PropertiesPanel);
+                    propertiesTabPage.Controls.Clear();
+                    propertiesTabPage.Controls.Add(((SelnorixNode)(e.Node.Tag)).PropertiesPanel);
 
                     
                 
@@ -69,7 +69,7 @@ namespace Selnorix
             serialTreeNode.SelectedImageIndex = 1;
             // The Tag holds the controller, and the save, select and add-server handlers all read
             // the node's state back from it.
-            serialTreeNode.Tag = (object) new SerialCommChannelController(serialTreeNode, displayOptions);
+            serialTreeNode.Tag = new SerialCommChannelController(serialTreeNode, displayOptions);
             this.selnorixTreeView.Nodes[0].Nodes.Add(serialTreeNode);
             // Each channel's MainPanel joins mainTabControl, so one tab-area control exists for
             // each channel.
@@ -88,7 +88,7 @@ namespace Selnorix
             serialTreeNode.Name = "serial_channel";
             serialTreeNode.ImageIndex = 1;
             serialTreeNode.SelectedImageIndex = 1;
-            serialTreeNode.Tag = (object)new SerialCommChannelController(serialTreeNode, xmlConfig, displayOptions);
+            serialTreeNode.Tag = new SerialCommChannelController(serialTreeNode, xmlConfig, displayOptions);
             this.selnorixTreeView.Nodes[0].Nodes.Add(serialTreeNode);
             this.mainTabControl.Controls.Add(((SerialCommChannelController)(serialTreeNode.Tag)).MainPanel);
             this.selnorixTreeView.ExpandAll();
@@ -235,13 +235,13 @@ namespace Selnorix
                             foreach (TreeNode node in selnorixTreeView.Nodes[0].Nodes)
                             {
                                 if (node.Tag == null) continue;
-                                XmlElement nod1 = ((SelnorixNode)node.Tag).CreateXmlConfiguration(document);
-                                document.ChildNodes[1].AppendChild(nod1);
+                                XmlElement channelElement = ((SelnorixNode)node.Tag).CreateXmlConfiguration(document);
+                                document.ChildNodes[1].AppendChild(channelElement);
 
                                 foreach (TreeNode child in node.Nodes)
                                 {
                                     if (child.Tag != null)
-                                        nod1.AppendChild(((SelnorixNode)child.Tag).CreateXmlConfiguration(document));
+                                        channelElement.AppendChild(((SelnorixNode)child.Tag).CreateXmlConfiguration(document));
                                 }
 
                             }
@@ -299,18 +299,18 @@ namespace Selnorix
                                 selnorixTreeView.Nodes[0].Nodes.Clear();
                                 // The root element's children, with or without an XML declaration
                                 // or comments before the root; a comment among them is skipped.
-                                foreach (XmlNode c1 in document.DocumentElement.ChildNodes  )
+                                foreach (XmlNode channelElement in document.DocumentElement.ChildNodes  )
                                 {
                                   // Children with any other element name are skipped without
                                   // notice, so the loaded tree may be smaller than the file.
-                                  switch (c1.Name )
+                                  switch (channelElement.Name )
                                   {
                                       case "serial_channel":
-                                          this.addSerialChannel((XmlElement)c1);
+                                          this.addSerialChannel((XmlElement)channelElement);
                                           break;
 
                                       case "tcp_ip_channel":
-                                          this.addTcpIpChannelNode((XmlElement)c1);
+                                          this.addTcpIpChannelNode((XmlElement)channelElement);
                                           break;
                                   }        
                                 }

@@ -43,7 +43,7 @@ namespace Selnorix.Tests
 
                 tree.SelectedNode = channelNode;
                 TcpIpChannelPropertiesPanel properties = (TcpIpChannelPropertiesPanel)channelController.PropertiesPanel;
-                Assert.Same(properties, Ui.Field<TabPage>(form, "properiesTabPage").Controls[0]);
+                Assert.Same(properties, Ui.Field<TabPage>(form, "propertiesTabPage").Controls[0]);
                 int port = Ui.FreePort();
                 Ui.Field<TextBox>(properties, "tcpPortTextBox").Text = port.ToString();
                 Ui.Field<Button>(properties, "connectButton").PerformClick();
