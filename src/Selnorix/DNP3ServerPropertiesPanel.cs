@@ -84,9 +84,7 @@ namespace Selnorix
         {
             try
             {
-                ushort tmpAddr = ushort.Parse(addrTextBox.Text);
-                server.Addr = tmpAddr;
-                    
+                server.Addr = ushort.Parse(addrTextBox.Text);
             }
             catch (Exception)
             {

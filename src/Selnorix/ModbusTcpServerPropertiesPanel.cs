@@ -66,8 +66,7 @@ namespace Selnorix
 		{
 			try
 			{
-				byte addr = byte.Parse(addrTextBox.Text);
-				server.Address = addr;
+				server.Address = byte.Parse(addrTextBox.Text);
 			}
 			catch (Exception )
 			{

@@ -174,7 +174,7 @@ namespace Selnorix
         public override XmlElement CreateXmlConfiguration(XmlDocument xmlDocument)
         {
             XmlElement xmlElem = xmlDocument.CreateElement("serial_channel");
-            XmlAttribute xmlType = xmlDocument.CreateAttribute("port");
+            XmlAttribute xmlPort = xmlDocument.CreateAttribute("port");
             XmlAttribute xmlBaudRate = xmlDocument.CreateAttribute("baudrate");
             XmlAttribute xmlDataBits = xmlDocument.CreateAttribute("databits");
             XmlAttribute xmlParity = xmlDocument.CreateAttribute("parity");
@@ -182,7 +182,7 @@ namespace Selnorix
             XmlAttribute xmlHandshaking = xmlDocument.CreateAttribute("handshaking");
             XmlAttribute xmlCharTimeout = xmlDocument.CreateAttribute("char_timeout");
 
-            xmlType.Value = channel.PortName;
+            xmlPort.Value = channel.PortName;
             xmlBaudRate.Value = channel.BaudRate.ToString();
             xmlDataBits.Value = channel.DataBits.ToString();
             xmlParity.Value = channel.Parity.ToString();
@@ -191,7 +191,7 @@ namespace Selnorix
             xmlCharTimeout.Value = channel.CharTimeout.ToString();
 
             // The append order sets the attribute indices the loading constructor reads.
-            xmlElem.Attributes.Append(xmlType);
+            xmlElem.Attributes.Append(xmlPort);
             xmlElem.Attributes.Append(xmlBaudRate);
             xmlElem.Attributes.Append(xmlDataBits);
             xmlElem.Attributes.Append(xmlParity);

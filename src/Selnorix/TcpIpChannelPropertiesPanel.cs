@@ -134,10 +134,9 @@ namespace Selnorix {
         /// </summary>
         private void tcpPortTextBox_TextChanged(object sender, EventArgs e) {
             try {
-                int port = int.Parse(tcpPortTextBox.Text);
                 // The port is not range-checked here; any value that int.Parse accepts is passed
                 // to the channel.
-                channel.ListeningPort = port;
+                channel.ListeningPort = int.Parse(tcpPortTextBox.Text);
             }
             catch (Exception) {
                 tcpPortTextBox.Text = channel.ListeningPort.ToString();

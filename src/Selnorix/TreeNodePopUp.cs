@@ -16,12 +16,9 @@ namespace Selnorix
             menuItems = new ToolStripMenuItem[2];
             menuItems[0] = new ToolStripMenuItem("Add DNP3 Server");
             menuItems[0].Image = Resources.add_server;
-            menuItems[0].ImageTransparentColor = Color.Black;
             // None draws the bitmap at its own size instead of scaling it to the item's image
             // area.
             menuItems[0].ImageScaling = ToolStripItemImageScaling.None;
-            // This second assignment wins, so White is the transparent colour and the Black
-            // setting above has no effect.
             menuItems[0].ImageTransparentColor = Color.White;
 
             menuItems[1] = new ToolStripMenuItem("Remove channel adaptor");
@@ -46,14 +43,11 @@ namespace Selnorix
             
             menuItems[0] = new ToolStripMenuItem("Add Modbus/TCP Server");
             menuItems[0].Image = Resources.add_server;
-            menuItems[0].ImageTransparentColor = Color.Black;
             menuItems[0].ImageScaling = ToolStripItemImageScaling.None;
-            // Overrides the Black set two lines earlier, as in the channel menu.
             menuItems[0].ImageTransparentColor = Color.White;
             
             menuItems[1] = new ToolStripMenuItem("Add DNP3 Server");
             menuItems[1].Image = Resources.add_server;
-            menuItems[1].ImageTransparentColor = Color.Black;
             menuItems[1].ImageScaling = ToolStripItemImageScaling.None;
             menuItems[1].ImageTransparentColor = Color.White;
             
