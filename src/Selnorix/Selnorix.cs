@@ -6,8 +6,6 @@ using System.Threading;
 
 using System.Windows.Forms;
 
-using System.Text;
-
 using System.Drawing;
 
 using System.ComponentModel;
@@ -334,7 +332,7 @@ namespace Protocols.ModbusTcp
 
         BindingList<Coil> coilMap;
         BindingList<DiscreteInput> discreteInputMap;
-        BindingList<HoldingRegister> holdigRegisterMap;
+        BindingList<HoldingRegister> holdingRegisterMap;
         BindingList<InputRegister> inputRegisterMap;
 
         TCPIPCommChannel channel;
@@ -346,7 +344,7 @@ namespace Protocols.ModbusTcp
 
             coilMap = new BindingList<Coil>();
             discreteInputMap = new BindingList<DiscreteInput>();
-            holdigRegisterMap = new BindingList<HoldingRegister>();
+            holdingRegisterMap = new BindingList<HoldingRegister>();
             inputRegisterMap = new BindingList<InputRegister>();
 
             this.channel = channel;
@@ -362,7 +360,7 @@ namespace Protocols.ModbusTcp
         public string Name { get { return name; } set { name = value; } }
         public BindingList<Coil> CoilMap { get { return coilMap; } }
         public BindingList<DiscreteInput> DiscreteInputMap { get { return discreteInputMap; } }
-        public BindingList<HoldingRegister> HoldingRegisterMap { get { return holdigRegisterMap; } }
+        public BindingList<HoldingRegister> HoldingRegisterMap { get { return holdingRegisterMap; } }
         public BindingList<InputRegister> InputRegisterMap { get { return inputRegisterMap; } }
 
         //channel event handler
@@ -433,7 +431,7 @@ namespace Protocols.ModbusTcp
                     }
                     break;
                 case 3:
-                    if (frame.PointsCount > 126 || frame.PointsCount > holdigRegisterMap.Count-frame.StartPoint)
+                    if (frame.PointsCount > 126 || frame.PointsCount > holdingRegisterMap.Count-frame.StartPoint)
                     {
                         response[7] |= 0x80;
                         response[8] = 0x02;
@@ -447,8 +445,8 @@ namespace Protocols.ModbusTcp
                         i = 9;
                         for (; n < frame.StartPoint + frame.PointsCount; n++)
                         {
-                            response[i++] = (byte)((holdigRegisterMap[n].Value & 0xFF00) >> 8);
-                            response[i++] = (byte)(holdigRegisterMap[n].Value & 0x00FF);
+                            response[i++] = (byte)((holdingRegisterMap[n].Value & 0xFF00) >> 8);
+                            response[i++] = (byte)(holdingRegisterMap[n].Value & 0x00FF);
                             
                         }
                         response[5] = (byte)(3 + frame.PointsCount * 2);
@@ -494,7 +492,7 @@ namespace Protocols.ModbusTcp
 
                     break;
                 case 6:
-                    if (frame.StartPoint >= holdigRegisterMap.Count)
+                    if (frame.StartPoint >= holdingRegisterMap.Count)
                     {
                         response[7] |= 0x80;
                         response[8] = 0x02;
@@ -503,7 +501,7 @@ namespace Protocols.ModbusTcp
                     }
                     else
                     {
-                        holdigRegisterMap[frame.StartPoint].Value = (ushort)frame.data;
+                        holdingRegisterMap[frame.StartPoint].Value = (ushort)frame.data;
                         channel.Put(data, 0, data.Length);
                     }
                     break;
