@@ -7,10 +7,10 @@ namespace Selnorix.GUI
     /// </summary>
     class RichTabPage : TabPage
     {
-        private TabControl tc;
+        private TabControl innerTabControl;
         public RichTabPage()
         {
-            tc = new TabControl();
+            innerTabControl = new TabControl();
         }
     }
 }

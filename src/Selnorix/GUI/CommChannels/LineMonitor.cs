@@ -28,15 +28,15 @@ namespace Selnorix.GUI.CommChannels
     System.ComponentModel.IContainer components;
     SplitContainer splitContainer1;
     TabControl tabControl1;
-    RichMessageBox richMessageBox1;
+    RichMessageBox rawDataMessageBox;
     TabPage tabPage1;
     TabControl tabControl2;
     TabPage tabPage2;
-    RichMessageBox richMessageBox2;
+    RichMessageBox interpretedDataMessageBox;
     ContextMenuStrip popUp;
-    ToolStripMenuItem toolStripMenuItem1;
+    ToolStripMenuItem autoScrollMenuItem;
     ToolStripSeparator toolStripSeparator1;
-    ToolStripMenuItem toolStripMenuItem2;
+    ToolStripMenuItem clearAllMessagesMenuItem;
 
     /// <summary>
     /// Contructor of the Line Monitor
@@ -72,8 +72,8 @@ namespace Selnorix.GUI.CommChannels
       foreach (FrameComponent component in identified_frame.Components)
         message.Add(new RichMessageComponent(component.Description, component.BackColor, component.ForeColor));
 
-      richMessageBox2.Add(message);
-      richMessageBox2.AppendText("\n");
+      interpretedDataMessageBox.Add(message);
+      interpretedDataMessageBox.AppendText("\n");
     }
 
     /// <summary>
@@ -84,8 +84,8 @@ namespace Selnorix.GUI.CommChannels
     {
       if (e.CloseReason != CloseReason.UserClosing) return;
       Hide();
-      richMessageBox1.Clear();
-      richMessageBox2.Clear();
+      rawDataMessageBox.Clear();
+      interpretedDataMessageBox.Clear();
       e.Cancel = true;
     }
 
@@ -126,7 +126,7 @@ namespace Selnorix.GUI.CommChannels
 
 
     /// <summary>
-    /// Write data buffer as hex bytes to RichMessageBox1 (raw-data), transmitted data in color
+    /// Write data buffer as hex bytes to rawDataMessageBox, transmitted data in color
     /// </summary>
     /// <param name="buffer">Data array to be displayed</param>
     /// <param name="offset">Array offset to display</param>
@@ -142,7 +142,7 @@ namespace Selnorix.GUI.CommChannels
     {
       // Locks on the text box so concurrent callers cannot interleave their lines; it is released
       // only at the end, so an exception in between leaves it held.
-      Monitor.Enter(richMessageBox1);
+      Monitor.Enter(rawDataMessageBox);
       
       string text = "";
       for (int i = offset; i < (offset + count); i++)
@@ -153,15 +153,15 @@ namespace Selnorix.GUI.CommChannels
 
       if (received)
       {
-        richMessageBox1.AppendText("--> " + text); 
+        rawDataMessageBox.AppendText("--> " + text); 
       }
       else
       {
-        richMessageBox1.AppendText("<-- ");
-        richMessageBox1.AppendFormattedText(text, Color.Gray, Color.White); 
+        rawDataMessageBox.AppendText("<-- ");
+        rawDataMessageBox.AppendFormattedText(text, Color.Gray, Color.White); 
       }
 
-      Monitor.Exit(richMessageBox1);
+      Monitor.Exit(rawDataMessageBox);
     }
 
     /// <summary>
@@ -170,48 +170,48 @@ namespace Selnorix.GUI.CommChannels
     /// </summary>
     public void Add(Frame frame, bool received)
     {
-      RichMessage message1 = new RichMessage();
-      RichMessage message2 = new RichMessage();
+      RichMessage rawMessage = new RichMessage();
+      RichMessage interpretedMessage = new RichMessage();
       if (received)
       {
-        message1.Add(new RichMessageComponent("--> ", richMessageBox1.BackColor, richMessageBox1.ForeColor));
-        message2.Add(new RichMessageComponent("--> ", richMessageBox1.BackColor, richMessageBox1.ForeColor));
+        rawMessage.Add(new RichMessageComponent("--> ", rawDataMessageBox.BackColor, rawDataMessageBox.ForeColor));
+        interpretedMessage.Add(new RichMessageComponent("--> ", rawDataMessageBox.BackColor, rawDataMessageBox.ForeColor));
       }
       else
       {
-        message1.Add(new RichMessageComponent("<-- ", richMessageBox1.BackColor, richMessageBox1.ForeColor));
-        message2.Add(new RichMessageComponent("<-- ", richMessageBox1.BackColor, richMessageBox1.ForeColor));
+        rawMessage.Add(new RichMessageComponent("<-- ", rawDataMessageBox.BackColor, rawDataMessageBox.ForeColor));
+        interpretedMessage.Add(new RichMessageComponent("<-- ", rawDataMessageBox.BackColor, rawDataMessageBox.ForeColor));
       }
 
       foreach (FrameComponent component in frame.Components)
-        message2.Add(new RichMessageComponent(component.Description, component.BackColor, component.ForeColor));
+        interpretedMessage.Add(new RichMessageComponent(component.Description, component.BackColor, component.ForeColor));
 
       if (received)
       {
-        richMessageBox1.Add(message1); 
-        richMessageBox2.Add(message2); 
+        rawDataMessageBox.Add(rawMessage); 
+        interpretedDataMessageBox.Add(interpretedMessage); 
       }
       else
       {
-        richMessageBox1.Add(message1, FontStyle.Bold);
-        richMessageBox2.Add(message2, FontStyle.Bold);
+        rawDataMessageBox.Add(rawMessage, FontStyle.Bold);
+        interpretedDataMessageBox.Add(interpretedMessage, FontStyle.Bold);
       }
 
-      richMessageBox1.AppendText("\n");
-      richMessageBox2.AppendText("\n");
+      rawDataMessageBox.AppendText("\n");
+      interpretedDataMessageBox.AppendText("\n");
     }
 
     private void autoScroll_Click(object sender, EventArgs e)
     {
       // A single toggle drives both views and the menu check mark, so the three always stay in the
       // same state.
-      richMessageBox1.AutoScroll = richMessageBox2.AutoScroll = toolStripMenuItem1.Checked = !toolStripMenuItem1.Checked;
+      rawDataMessageBox.AutoScroll = interpretedDataMessageBox.AutoScroll = autoScrollMenuItem.Checked = !autoScrollMenuItem.Checked;
     }
 
     private void clearAllMessages_Click(object sender, EventArgs e)
     {
-      richMessageBox1.Clear();
-      richMessageBox2.Clear();
+      rawDataMessageBox.Clear();
+      interpretedDataMessageBox.Clear();
     }
 
     protected override void Dispose(bool disposing)
@@ -236,14 +236,14 @@ namespace Selnorix.GUI.CommChannels
       this.splitContainer1 = new System.Windows.Forms.SplitContainer();
       this.tabControl1 = new System.Windows.Forms.TabControl();
       this.tabPage1 = new System.Windows.Forms.TabPage();
-      this.richMessageBox1 = new Selnorix.GUI.RichMessageBox();
+      this.rawDataMessageBox = new Selnorix.GUI.RichMessageBox();
       this.popUp = new System.Windows.Forms.ContextMenuStrip(this.components);
-      this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
+      this.autoScrollMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
-      this.toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem();
+      this.clearAllMessagesMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.tabControl2 = new System.Windows.Forms.TabControl();
       this.tabPage2 = new System.Windows.Forms.TabPage();
-      this.richMessageBox2 = new Selnorix.GUI.RichMessageBox();
+      this.interpretedDataMessageBox = new Selnorix.GUI.RichMessageBox();
       this.splitContainer1.Panel1.SuspendLayout();
       this.splitContainer1.Panel2.SuspendLayout();
       this.splitContainer1.SuspendLayout();
@@ -284,7 +284,7 @@ namespace Selnorix.GUI.CommChannels
       // 
       // tabPage1
       // 
-      this.tabPage1.Controls.Add(this.richMessageBox1);
+      this.tabPage1.Controls.Add(this.rawDataMessageBox);
       this.tabPage1.Location = new System.Drawing.Point(4, 22);
       this.tabPage1.Name = "tabPage1";
       this.tabPage1.Padding = new System.Windows.Forms.Padding(3);
@@ -293,49 +293,49 @@ namespace Selnorix.GUI.CommChannels
       this.tabPage1.Text = "Raw Data";
       this.tabPage1.UseVisualStyleBackColor = true;
       // 
-      // richMessageBox1
+      // rawDataMessageBox
       // 
-      this.richMessageBox1.AutoScroll = true;
-      this.richMessageBox1.ContextMenuStrip = this.popUp;
-      this.richMessageBox1.Cursor = System.Windows.Forms.Cursors.Default;
-      this.richMessageBox1.Dock = System.Windows.Forms.DockStyle.Fill;
-      this.richMessageBox1.HighlightColor = System.Drawing.Color.LightSkyBlue;
-      this.richMessageBox1.Location = new System.Drawing.Point(3, 3);
-      this.richMessageBox1.Name = "richMessageBox1";
-      this.richMessageBox1.ReadOnly = true;
-      this.richMessageBox1.Size = new System.Drawing.Size(578, 341);
-      this.richMessageBox1.TabIndex = 0;
-      this.richMessageBox1.Text = "";
+      this.rawDataMessageBox.AutoScroll = true;
+      this.rawDataMessageBox.ContextMenuStrip = this.popUp;
+      this.rawDataMessageBox.Cursor = System.Windows.Forms.Cursors.Default;
+      this.rawDataMessageBox.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.rawDataMessageBox.HighlightColor = System.Drawing.Color.LightSkyBlue;
+      this.rawDataMessageBox.Location = new System.Drawing.Point(3, 3);
+      this.rawDataMessageBox.Name = "rawDataMessageBox";
+      this.rawDataMessageBox.ReadOnly = true;
+      this.rawDataMessageBox.Size = new System.Drawing.Size(578, 341);
+      this.rawDataMessageBox.TabIndex = 0;
+      this.rawDataMessageBox.Text = "";
       // 
       // popUp
       // 
       this.popUp.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem1,
+            this.autoScrollMenuItem,
             this.toolStripSeparator1,
-            this.toolStripMenuItem2});
+            this.clearAllMessagesMenuItem});
       this.popUp.Name = "popUp";
       this.popUp.Size = new System.Drawing.Size(175, 54);
       // 
-      // toolStripMenuItem1
+      // autoScrollMenuItem
       // 
-      this.toolStripMenuItem1.Checked = true;
-      this.toolStripMenuItem1.CheckState = System.Windows.Forms.CheckState.Checked;
-      this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-      this.toolStripMenuItem1.Size = new System.Drawing.Size(174, 22);
-      this.toolStripMenuItem1.Text = "AutoScroll";
-      this.toolStripMenuItem1.Click += new System.EventHandler(this.autoScroll_Click);
+      this.autoScrollMenuItem.Checked = true;
+      this.autoScrollMenuItem.CheckState = System.Windows.Forms.CheckState.Checked;
+      this.autoScrollMenuItem.Name = "autoScrollMenuItem";
+      this.autoScrollMenuItem.Size = new System.Drawing.Size(174, 22);
+      this.autoScrollMenuItem.Text = "AutoScroll";
+      this.autoScrollMenuItem.Click += new System.EventHandler(this.autoScroll_Click);
       // 
       // toolStripSeparator1
       // 
       this.toolStripSeparator1.Name = "toolStripSeparator1";
       this.toolStripSeparator1.Size = new System.Drawing.Size(171, 6);
       // 
-      // toolStripMenuItem2
+      // clearAllMessagesMenuItem
       // 
-      this.toolStripMenuItem2.Name = "toolStripMenuItem2";
-      this.toolStripMenuItem2.Size = new System.Drawing.Size(174, 22);
-      this.toolStripMenuItem2.Text = "Clear All messages";
-      this.toolStripMenuItem2.Click += new System.EventHandler(this.clearAllMessages_Click);
+      this.clearAllMessagesMenuItem.Name = "clearAllMessagesMenuItem";
+      this.clearAllMessagesMenuItem.Size = new System.Drawing.Size(174, 22);
+      this.clearAllMessagesMenuItem.Text = "Clear All messages";
+      this.clearAllMessagesMenuItem.Click += new System.EventHandler(this.clearAllMessages_Click);
       // 
       // tabControl2
       // 
@@ -349,7 +349,7 @@ namespace Selnorix.GUI.CommChannels
       // 
       // tabPage2
       // 
-      this.tabPage2.Controls.Add(this.richMessageBox2);
+      this.tabPage2.Controls.Add(this.interpretedDataMessageBox);
       this.tabPage2.Location = new System.Drawing.Point(4, 22);
       this.tabPage2.Name = "tabPage2";
       this.tabPage2.Padding = new System.Windows.Forms.Padding(3);
@@ -358,19 +358,19 @@ namespace Selnorix.GUI.CommChannels
       this.tabPage2.Text = "Interpreted Data";
       this.tabPage2.UseVisualStyleBackColor = true;
       // 
-      // richMessageBox2
+      // interpretedDataMessageBox
       // 
-      this.richMessageBox2.AutoScroll = true;
-      this.richMessageBox2.ContextMenuStrip = this.popUp;
-      this.richMessageBox2.Cursor = System.Windows.Forms.Cursors.Default;
-      this.richMessageBox2.Dock = System.Windows.Forms.DockStyle.Fill;
-      this.richMessageBox2.HighlightColor = System.Drawing.Color.LightSkyBlue;
-      this.richMessageBox2.Location = new System.Drawing.Point(3, 3);
-      this.richMessageBox2.Name = "richMessageBox2";
-      this.richMessageBox2.ReadOnly = true;
-      this.richMessageBox2.Size = new System.Drawing.Size(281, 341);
-      this.richMessageBox2.TabIndex = 0;
-      this.richMessageBox2.Text = "";
+      this.interpretedDataMessageBox.AutoScroll = true;
+      this.interpretedDataMessageBox.ContextMenuStrip = this.popUp;
+      this.interpretedDataMessageBox.Cursor = System.Windows.Forms.Cursors.Default;
+      this.interpretedDataMessageBox.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.interpretedDataMessageBox.HighlightColor = System.Drawing.Color.LightSkyBlue;
+      this.interpretedDataMessageBox.Location = new System.Drawing.Point(3, 3);
+      this.interpretedDataMessageBox.Name = "interpretedDataMessageBox";
+      this.interpretedDataMessageBox.ReadOnly = true;
+      this.interpretedDataMessageBox.Size = new System.Drawing.Size(281, 341);
+      this.interpretedDataMessageBox.TabIndex = 0;
+      this.interpretedDataMessageBox.Text = "";
       // 
       // LineMonitor
       // 
