@@ -84,8 +84,8 @@ namespace Selnorix
 
                 // Children are read by position, not by name, so any extra node placed before the
                 // maps shifts them.
-                XmlElement bim = (XmlElement)config.ChildNodes[0];
-                foreach (XmlElement element in bim.ChildNodes)
+                XmlElement bi_map = (XmlElement)config.ChildNodes[0];
+                foreach (XmlElement element in bi_map.ChildNodes)
                 {
                     uint id = Convert.ToUInt32(element.GetAttribute("id"));
                     String descriptor = element.GetAttribute("descriptor");
@@ -100,8 +100,8 @@ namespace Selnorix
                     this.server.BinaryInputsMap.Add(input);
                 }
 
-                XmlElement ai16 = (XmlElement)config.ChildNodes[1];
-                foreach (XmlElement element in ai16.ChildNodes)
+                XmlElement ai16_map = (XmlElement)config.ChildNodes[1];
+                foreach (XmlElement element in ai16_map.ChildNodes)
                 {
                     uint id = Convert.ToUInt32(element.GetAttribute("id"));
                     String descriptor = element.GetAttribute("descriptor");

@@ -35,7 +35,7 @@ namespace Selnorix.GUI.Servers {
             // The first item of the device pop-up deletes the device. Its handler tears down the
             // panels and the server and removes the tree node.
             this.popUp = new DevicePopUp();
-            (this.popUp.Items[0] as ToolStripMenuItem).Click += new EventHandler(ModbusServerController_Click);
+            this.popUp.Items[0].Click += new EventHandler(ModbusServerController_Click);
             this.treeNode.ContextMenuStrip = popUp;
         }
         /// <summary>
@@ -84,7 +84,7 @@ namespace Selnorix.GUI.Servers {
             this.treeNode.Text = server.Name;
 
             this.popUp = new DevicePopUp();
-            (this.popUp.Items[0] as ToolStripMenuItem).Click += new EventHandler(ModbusServerController_Click);
+            this.popUp.Items[0].Click += new EventHandler(ModbusServerController_Click);
             this.treeNode.ContextMenuStrip = popUp;
         }
 

@@ -64,8 +64,7 @@ namespace Selnorix.GUI.Servers {
         /// </summary>
         private void addrTextBox_TextChanged(object sender, EventArgs e) {
             try {
-                Byte num = Byte.Parse(addrTextBox.Text);
-                server.Address = num;
+                server.Address = Byte.Parse(addrTextBox.Text);
             } catch (Exception) {
                 addrTextBox.Text = server.Address.ToString();
             }

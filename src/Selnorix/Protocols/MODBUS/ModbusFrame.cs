@@ -17,7 +17,7 @@ namespace Selnorix.Protocols.MODBUS
 
     public ModbusFrame(ModbusFrame copy)
     {
-      for (int i = 0; i < 6; i++)
+      for (int i = 0; i < TcpPrefix.Length; i++)
         this.TcpPrefix[i] = copy.TcpPrefix[i];
 
       this.SlaveAddress = copy.SlaveAddress;

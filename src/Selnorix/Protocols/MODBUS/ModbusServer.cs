@@ -27,7 +27,7 @@ namespace Selnorix.Protocols.MODBUS {
 
 		private BindingList<Coil> coilMap;
 		private BindingList<DiscreteInput> discreteInputMap;
-		private BindingList<HoldingRegister> holdigRegisterMap;
+		private BindingList<HoldingRegister> holdingRegisterMap;
 		private BindingList<InputRegister> inputRegisterMap;
 
 		private CommChannel channel;
@@ -44,7 +44,7 @@ namespace Selnorix.Protocols.MODBUS {
 
 			this.coilMap = new BindingList<Coil>();
 			this.discreteInputMap = new BindingList<DiscreteInput>();
-			this.holdigRegisterMap = new BindingList<HoldingRegister>();
+			this.holdingRegisterMap = new BindingList<HoldingRegister>();
 			this.inputRegisterMap = new BindingList<InputRegister>();
 
 			this.channel = channel;
@@ -105,7 +105,7 @@ namespace Selnorix.Protocols.MODBUS {
 
 		public BindingList<HoldingRegister> HoldingRegisterMap {
 			get {
-				return this.holdigRegisterMap;
+				return this.holdingRegisterMap;
 			}
 		}
 
@@ -217,15 +217,15 @@ namespace Selnorix.Protocols.MODBUS {
 				case 3:
 					// Registers are capped at 126 so that the byte count, two per register, fits
 					// in one byte.
-					if (master_request.PointsCount > 126 || master_request.PointsCount > holdigRegisterMap.Count-master_request.StartPoint) {
+					if (master_request.PointsCount > 126 || master_request.PointsCount > holdingRegisterMap.Count-master_request.StartPoint) {
 						Exception(master_request, 2);
 						return;
 					}
 					out_buff[ptr++] = (byte) (master_request.PointsCount*2);
 					for (int i=0, j=master_request.StartPoint; i<master_request.PointsCount; i++, j++) {
 						// Each register is sent high byte first.
-						out_buff[ptr++] = (byte) ((holdigRegisterMap[j].Value>>8)&0xFF);
-						out_buff[ptr++] = (byte) (holdigRegisterMap[j].Value&0xFF);
+						out_buff[ptr++] = (byte) ((holdingRegisterMap[j].Value>>8)&0xFF);
+						out_buff[ptr++] = (byte) (holdingRegisterMap[j].Value&0xFF);
 					}
 					if (mode == ModbusMode.RTU) {
 						ushort crc = ModbusDriver.calc_crc_modbus(out_buff, 0, ptr);
@@ -278,11 +278,11 @@ namespace Selnorix.Protocols.MODBUS {
 					break;
 					
 				case 6:
-					if (master_request.StartPoint >= holdigRegisterMap.Count) {
+					if (master_request.StartPoint >= holdingRegisterMap.Count) {
 						Exception(master_request, 2);
 						return;
 					}
-					holdigRegisterMap[master_request.StartPoint].Value = (ushort) master_request.data;
+					holdingRegisterMap[master_request.StartPoint].Value = (ushort) master_request.data;
 					channel.Put(data, 0, data.Length);
 					
 					break;
