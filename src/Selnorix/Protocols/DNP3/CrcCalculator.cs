@@ -45,11 +45,11 @@ namespace Selnorix.Protocols.DNP3
 
             foreach (byte b in message)
             {
-                ushort ms = (ushort)(0xFF & b);
-                ushort local1 = (ushort)(crc ^ ms);
+                ushort octet = (ushort)(0xFF & b);
+                ushort tableIndex = (ushort)(crc ^ octet);
                 // Reflected update: the low byte of crc XOR the input selects the table entry, and
                 // crc shifts right by 8.
-                crc = (ushort)(crc >> 8 ^ table[0xFF & local1]);
+                crc = (ushort)(crc >> 8 ^ table[0xFF & tableIndex]);
             }
             // Final inversion, then the two bytes are swapped. For example, 0x1234 becomes 0xEDCB,
             // then 0xCBED.
@@ -69,9 +69,9 @@ namespace Selnorix.Protocols.DNP3
 
             for (int i = index; i < (index + count); i++)
             {
-                ushort ms = (ushort)(0xFF & message[i]);
-                ushort local1 = (ushort)(crc ^ ms);
-                crc = (ushort)(crc >> 8 ^ table[0xFF & local1]);
+                ushort octet = (ushort)(0xFF & message[i]);
+                ushort tableIndex = (ushort)(crc ^ octet);
+                crc = (ushort)(crc >> 8 ^ table[0xFF & tableIndex]);
             }
             crc = (ushort)(crc ^ 0xFFFF);
             ushort temp = (ushort)((0x00FF & crc) << 8);

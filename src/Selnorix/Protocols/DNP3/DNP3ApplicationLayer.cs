@@ -40,57 +40,57 @@ namespace Selnorix.Protocols.DNP3
             // Objects stays null when the message carries no object headers.
             ApplicationMessage appMsg = new ApplicationMessage();
             // Cursor into the buffer; the message occupies buffer[offset .. end).
-            int crt = offset;
+            int cursor = offset;
             int end = offset + count;
 
-            EnsureAvailable(buffer, end, crt, 2);
-            appMsg.applCtrl = new ApplControl(buffer[crt++]);
-            appMsg.fc = (ApplFunctionCodes)buffer[crt++];
+            EnsureAvailable(buffer, end, cursor, 2);
+            appMsg.applCtrl = new ApplControl(buffer[cursor++]);
+            appMsg.fc = (ApplFunctionCodes)buffer[cursor++];
 
             // Only responses carry the two IIN octets after the function code; for requests the
             // object headers start right away.
             if (appMsg.fc == ApplFunctionCodes.Response || appMsg.fc == ApplFunctionCodes.UnsolicitedResponse)
             {
-                EnsureAvailable(buffer, end, crt, 2);
+                EnsureAvailable(buffer, end, cursor, 2);
                 appMsg.iin = new InternalIndications();
-                appMsg.iin.FirstOctet = buffer[crt++];
-                appMsg.iin.SecondOctet = buffer[crt++];
+                appMsg.iin.FirstOctet = buffer[cursor++];
+                appMsg.iin.SecondOctet = buffer[cursor++];
             }
 
-            // Each pass reads one object header, and the ++crt at the end of the pass steps past
+            // Each pass reads one object header, and the ++cursor at the end of the pass steps past
             // the last byte consumed.
-            while (crt < count + offset)
+            while (cursor < end)
             {
                 Dnp3ObjectRange obj = new Dnp3ObjectRange();
 
                 // Obtém o grupo e a variação
-                EnsureAvailable(buffer, end, crt, 3);
-                obj.Group = buffer[crt++];
-                obj.variation = buffer[crt++];
+                EnsureAvailable(buffer, end, cursor, 3);
+                obj.Group = buffer[cursor++];
+                obj.variation = buffer[cursor++];
 
                 // Obtém o tipo de qualifier
-                switch (buffer[crt])
+                switch (buffer[cursor])
                 {
                     case 0x00: // Começa e finaliza com 8 bits
-                        EnsureAvailable(buffer, end, crt + 1, 2);
+                        EnsureAvailable(buffer, end, cursor + 1, 2);
                         obj.QualifierType = QualifierTypes.Range;
                         // With qualifier 0x00 the start and stop indexes are one byte each, for
                         // example 05 0A giving indexes 5 through 10.
-                        obj.StartIndex = buffer[++crt];
-                        obj.LastIndex = buffer[++crt];
+                        obj.StartIndex = buffer[++cursor];
+                        obj.LastIndex = buffer[++cursor];
                         break;
 
                     case 0x01: // Começa e finaliza com 16 bits
-                        EnsureAvailable(buffer, end, crt + 1, 4);
+                        EnsureAvailable(buffer, end, cursor + 1, 4);
                         obj.QualifierType = QualifierTypes.Range;
-                        obj.StartIndex = buffer[++crt];
+                        obj.StartIndex = buffer[++cursor];
                         // Little-endian 16-bit indexes: bytes 34 12 give a start index of 0x1234.
-                        obj.StartIndex |= (uint)buffer[++crt] << 8;
-                        obj.LastIndex = buffer[++crt];
-                        obj.LastIndex |= (uint)buffer[++crt] << 8;
+                        obj.StartIndex |= (uint)buffer[++cursor] << 8;
+                        obj.LastIndex = buffer[++cursor];
+                        obj.LastIndex |= (uint)buffer[++cursor] << 8;
                         break;
 
-                    // Qualifier 0x06 has no range bytes, so crt stays on the qualifier.
+                    // Qualifier 0x06 has no range bytes, so cursor stays on the qualifier.
                     case 0x06: // Todos os objetos
                         obj.QualifierType = QualifierTypes.All;
                         break;
@@ -98,7 +98,7 @@ namespace Selnorix.Protocols.DNP3
                     default:
                         // Any other qualifier stops parsing, because the header length cannot be
                         // known.
-                        throw new ParsingException("Unknown or Unimplemented Qualifier: 0x" + buffer[crt].ToString("X2"));
+                        throw new ParsingException("Unknown or Unimplemented Qualifier: 0x" + buffer[cursor].ToString("X2"));
                 }
 
                 switch (appMsg.fc)
@@ -109,8 +109,8 @@ namespace Selnorix.Protocols.DNP3
                             case ObjectTypes.InternalIndications:
                                 // A write of internal indications carries one data byte after the
                                 // header.
-                                EnsureAvailable(buffer, end, crt + 1, 1);
-                                obj.Data = (byte)buffer[++crt];
+                                EnsureAvailable(buffer, end, cursor + 1, 1);
+                                obj.Data = buffer[++cursor];
                                 break;
                         }
                         break;
@@ -126,13 +126,13 @@ namespace Selnorix.Protocols.DNP3
                                 {
                                     case QualifierTypes.Range:
                                         // Checks that the range is valid and that one byte per
-                                        // point is present before the loop reads past crt.
-                                        int points = RangePoints(obj, buffer, end, crt, 1);
+                                        // point is present before the loop reads past cursor.
+                                        int points = RangePoints(obj, buffer, end, cursor, 1);
                                         obj.Data = new BinaryInput[points];
                                         int j = 0;
                                         for (int i = (int)obj.StartIndex; i <= obj.LastIndex; ++i)
                                         {
-                                            ((BinaryInput[])obj.Data)[j] = new BinaryInput((uint)i, buffer[++crt]);
+                                            ((BinaryInput[])obj.Data)[j] = new BinaryInput((uint)i, buffer[++cursor]);
                                             ++j;
                                         }
                                         break;
@@ -147,16 +147,16 @@ namespace Selnorix.Protocols.DNP3
                                         // Each point takes three bytes: a flag, then a
                                         // little-endian 16-bit value; for example 01 E8 03 gives
                                         // the value 1000.
-                                        int points = RangePoints(obj, buffer, end, crt, 3);
+                                        int points = RangePoints(obj, buffer, end, cursor, 3);
                                         obj.Data = new AnalogInput16[points];
                                         int j = 0;
                                         for (int i = (int)obj.StartIndex; i <= obj.LastIndex; ++i)
                                         {
                                             // The flag is read so the cursor advances; it is not
                                             // stored in the point.
-                                            byte flag = (byte)buffer[++crt];
-                                            ushort val = (ushort)buffer[++crt];
-                                            val |= (ushort)(buffer[++crt] << 8);
+                                            byte flag = buffer[++cursor];
+                                            ushort val = buffer[++cursor];
+                                            val |= (ushort)(buffer[++cursor] << 8);
                                             ((AnalogInput16[])obj.Data)[j] = new AnalogInput16((uint)i, "", val, EventClasses.Class_1);
                                             ++j;
                                         }
@@ -169,12 +169,12 @@ namespace Selnorix.Protocols.DNP3
                                 switch (obj.QualifierType)
                                 {
                                     case QualifierTypes.Range:
-                                        int points = RangePoints(obj, buffer, end, crt, 1);
+                                        int points = RangePoints(obj, buffer, end, cursor, 1);
                                         obj.Data = new BinaryInputChange[points];
                                         int j = 0;
                                         for (int i = (int)obj.StartIndex; i <= obj.LastIndex; ++i)
                                         {
-                                            ((BinaryInputChange[])obj.Data)[j] = new BinaryInputChange(EventClasses.No_Event, (uint)i, buffer[++crt]);
+                                            ((BinaryInputChange[])obj.Data)[j] = new BinaryInputChange(EventClasses.No_Event, (uint)i, buffer[++cursor]);
                                             ++j;
                                         }
                                         break;
@@ -189,7 +189,7 @@ namespace Selnorix.Protocols.DNP3
 
                     default:
                         // Pula tudo
-                        crt = count + offset;
+                        cursor = end;
                         break;
                 }
 
@@ -197,7 +197,7 @@ namespace Selnorix.Protocols.DNP3
                 if (appMsg.objects == null) appMsg.objects = new List<Dnp3ObjectRange>();
                 appMsg.objects.Add(obj);
 
-                ++crt;
+                ++cursor;
             }
 
             return appMsg;
@@ -217,15 +217,15 @@ namespace Selnorix.Protocols.DNP3
         /// <summary>
         /// Retorna a quantidade de pontos da faixa e verifica se os dados cabem no buffer.
         /// </summary>
-        private static int RangePoints(Dnp3ObjectRange obj, byte[] buffer, int end, int crt, int bytesPerPoint)
+        private static int RangePoints(Dnp3ObjectRange obj, byte[] buffer, int end, int cursor, int bytesPerPoint)
         {
             // A reversed range would make the point count zero or negative.
             if (obj.LastIndex < obj.StartIndex)
                 throw new ParsingException("Invalid range: start index greater than last index");
             // Both ends are inclusive: indexes 3 through 7 give 5 points.
             long points = (long)obj.LastIndex - (long)obj.StartIndex + 1;
-            // The point data starts at crt + 1, the byte after the last header byte.
-            EnsureAvailable(buffer, end, crt + 1, points * bytesPerPoint);
+            // The point data starts at cursor + 1, the byte after the last header byte.
+            EnsureAvailable(buffer, end, cursor + 1, points * bytesPerPoint);
             return (int)points;
         }
     }

@@ -131,10 +131,10 @@ namespace Selnorix.Protocols.DNP3
             waiting_for_more_fragments = false;
             return;
           }
-          Array.Copy(data_link_frame.AssembledUserData, 1, assembled_data, 0, data_link_frame.AssembledUserData.Length - 1);
+          Array.Copy(user_data, 1, assembled_data, 0, user_data.Length - 1);
           // Subscribers receive the shared buffer, which the next segment overwrites, so they must
           // copy the data before returning.
-          raiseDataReceivedEvent(assembled_data, data_link_frame.length-6, data_link_frame.source, data_link_frame.destination, data_link_frame.receivedTime);
+          raiseDataReceivedEvent(assembled_data, fragment_length, data_link_frame.source, data_link_frame.destination, data_link_frame.receivedTime);
         }
         else
         {
@@ -147,8 +147,8 @@ namespace Selnorix.Protocols.DNP3
           // message.
           received_time = data_link_frame.receivedTime;
           assembled_data_index = 0;
-          Array.Copy(data_link_frame.AssembledUserData, 1, assembled_data, assembled_data_index, data_link_frame.length - 6); // -6 is to account for the transport header and data-link-checksums
-          assembled_data_index += data_link_frame.length - 6;
+          Array.Copy(user_data, 1, assembled_data, assembled_data_index, fragment_length);
+          assembled_data_index += fragment_length;
           waiting_for_more_fragments = true;
           // Sequence numbers wrap at 64, so after 63 the next expected value is 0.
           expected_transport_sequence = (transport_header.SEQ + 1) % 64;   
@@ -167,8 +167,8 @@ namespace Selnorix.Protocols.DNP3
             assembled_data_index = 0;
             return;
           }
-          Array.Copy(data_link_frame.AssembledUserData, 1, assembled_data, assembled_data_index, data_link_frame.length - 6);
-          assembled_data_index += data_link_frame.length - 6;
+          Array.Copy(user_data, 1, assembled_data, assembled_data_index, fragment_length);
+          assembled_data_index += fragment_length;
           if (transport_header.FIN)
           {
             waiting_for_more_fragments = false;
@@ -200,7 +200,7 @@ namespace Selnorix.Protocols.DNP3
     public bool send(byte[] data, int offset, int count, ushort destination, bool confirm_required)
     {
       // Messages longer than the 2048-byte reassembly size are refused outright.
-      if (count > 2048)
+      if (count > assembled_data.Length)
         return false;
 
       /* Construct Transport layer fragment */
@@ -225,9 +225,8 @@ namespace Selnorix.Protocols.DNP3
 
           // The sequence number is masked to 6 bits, so segment 64 goes out as 0.
           buffer[0] |= (byte)(sequence & 0x3F);
-          bool status = dataLinkLayer.send(buffer,0, buffer_index, destination, confirm_required);
           // A data-link failure stops the send, and the segments already sent are not recalled.
-          if (status == false)
+          if (dataLinkLayer.send(buffer,0, buffer_index, destination, confirm_required) == false)
             return false;
 
           sequence++;
