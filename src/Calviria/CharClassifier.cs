@@ -28,8 +28,7 @@ namespace Calviria
             {
                 // Converting a char cannot fail and always gives a value in 0..65535.
                 int v = Convert.ToInt32(in_string[i]);
-                char_class c_i = get_cc ( v );
-                c[i] = c_i;
+                c[i] = get_cc ( v );
             }
             return c;
         }

@@ -230,7 +230,7 @@ namespace Calviria
 						// have to add the number of replacements to the permutate array
 						for (int z = 0; z < (t_replacements.Length - 1); z++) {
 							for (int a = 0; a < last_count; a++) {
-								ret_str.Add ((string)ret_str [a]);
+								ret_str.Add (ret_str [a]);
 							}
 						}
 
@@ -240,8 +240,7 @@ namespace Calviria
 							// example, with 2 prefixes and 3 alternatives the list grows to 6 and
 							// op runs 0,0,1,1,2,2.
 							int op = z * t_replacements.Length / ret_str.Count;
-							string t_s = (string)ret_str [z] + t_replacements [op];
-							ret_str [z] = t_s;
+							ret_str [z] = (string)ret_str [z] + t_replacements [op];
 						}
 
 						break;

@@ -19,8 +19,7 @@ namespace Calviria
                 // each half on its own. Surrogate values fall in no listed range, so both halves
                 // come back as COMMON.
                 int c = Convert.ToInt32(in_string[i]);
-                script scid = get_scr(c);
-                out_scripts[i] = scid;
+                out_scripts[i] = get_scr(c);
             }
 
             return out_scripts;

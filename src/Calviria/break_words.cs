@@ -40,14 +40,14 @@ namespace Calviria
 			length = in_string.Length;
 		}
 
-		public void add_word_offest(int in_start,int in_length,int in_in_dict)
+		public void add_word_offset(int in_start,int in_length,int in_in_dict)
 		{
-			offsets.Add((object) new offset_obj(in_start,in_length,in_in_dict));
+			offsets.Add(new offset_obj(in_start,in_length,in_in_dict));
 		}
 
-		public void add_word_offest_begin(int in_start,int in_length,int in_in_dict)
+		public void add_word_offset_begin(int in_start,int in_length,int in_in_dict)
 		{
-			offsets.Insert(0,(object) new offset_obj(in_start,in_length,in_in_dict));
+			offsets.Insert(0,new offset_obj(in_start,in_length,in_in_dict));
 		}
 
 		public string str = "";
@@ -118,8 +118,7 @@ namespace Calviria
 					{
 						try
 						{
-							int int_value = Convert.ToInt32(hlof_string);
-							hlof = int_value;
+							hlof = Convert.ToInt32(hlof_string);
 
 						}
 						catch (Exception ex)
@@ -264,7 +263,7 @@ namespace Calviria
 
 				// Inserting at the front keeps offsets in ascending start order even though the
 				// scan runs from the end of the string.
-				in_fwo.add_word_offest_begin(i,start_length,start_i);
+				in_fwo.add_word_offset_begin(i,start_length,start_i);
 			}
 
 			return in_fwo;
@@ -296,14 +295,14 @@ namespace Calviria
 						if ((ofo_a.start+ofo_a.length) < i) continue;
 					}
 
-					in_fwo.add_word_offest(i,1,1);
+					in_fwo.add_word_offset(i,1,1);
 					continue;
 				}
 
 				XmlElement xe = (XmlElement) pr.get_pattern_node(word.Substring(0,1),XmlSupport);
 				if (xe == null) 
 				{
-					in_fwo.add_word_offest(i,1,1);
+					in_fwo.add_word_offset(i,1,1);
 					continue;
 				}
 
@@ -312,7 +311,7 @@ namespace Calviria
 				// one-character span flagged 2 rather than 1.
 				if (pattern == "" || (word.Length-1) <= 0)
 				{
-					in_fwo.add_word_offest(i,1,2);
+					in_fwo.add_word_offset(i,1,2);
 					continue;
 				}
 
@@ -326,14 +325,14 @@ namespace Calviria
 
 						// The end character is accepted if it is the first character of the
 						// pattern's "e" attribute or appears next to a space in that list.
-						if (System.Convert.ToInt32((char) pattern[0])==System.Convert.ToInt32((char) word[j]) || pattern.IndexOf(word.Substring(j,1)+" ") >-1 || pattern.IndexOf(" "+word.Substring(j,1)) >-1)
+						if (System.Convert.ToInt32(pattern[0])==System.Convert.ToInt32(word[j]) || pattern.IndexOf(word.Substring(j,1)+" ") >-1 || pattern.IndexOf(" "+word.Substring(j,1)) >-1)
 						{
 							string sing_word = word.Substring(0,j+1);
 
 							if (dr.test_word_node(sing_word,XmlSupport) != null)
 							{
 								System.Console.Out.WriteLine("\tdictionary match forward:"+sing_word);
-								in_fwo.add_word_offest(i,sing_word.Length,2);
+								in_fwo.add_word_offset(i,sing_word.Length,2);
 								// Jumps past the matched word; together with the loop's i++ the
 								// next scan starts right after it.
 								i += sing_word.Length-1;
@@ -344,7 +343,7 @@ namespace Calviria
 					}
 				}
 
-				if (!matched) in_fwo.add_word_offest(i,1,1);
+				if (!matched) in_fwo.add_word_offset(i,1,1);
 			}
 
 			return in_fwo;
@@ -530,9 +529,9 @@ namespace Calviria
 
 			public bool is_start_pattern(string e)
 			{
-				string ends = patternranges.DocumentElement.GetAttribute("starts");
-				if (ends == "") return false;
-				if (ends.IndexOf(e)>-1) return true;
+				string starts = patternranges.DocumentElement.GetAttribute("starts");
+				if (starts == "") return false;
+				if (starts.IndexOf(e)>-1) return true;
 				return false;
 			}
 

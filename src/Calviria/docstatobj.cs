@@ -14,8 +14,7 @@ namespace Calviria
 
 			text_support ts = new text_support();
 			// The title is stored with whitespace normalized and trimmed.
-			string normalized = ts.TrimSpaces(ts.normalspace(in_title));
-			title = normalized;
+			title = ts.TrimSpaces(ts.normalspace(in_title));
 		}
 	}
 }

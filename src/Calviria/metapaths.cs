@@ -46,7 +46,7 @@ namespace Calviria
 			return "";
 		}
 
-		internal metapathobj loadmetatpaths(XmlDocument doc, string base_path, string in_url, string in_searchxpathtitle, string in_searchxpathelements) 
+		internal metapathobj loadmetapaths(XmlDocument doc, string base_path, string in_url, string in_searchxpathtitle, string in_searchxpathelements) 
 		{
 			if (doc == null) return null;
 			

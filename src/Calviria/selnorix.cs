@@ -126,11 +126,10 @@ namespace Calviria
 
 			// Clears any earlier run's timer, worker and collected stack before a new indexer
 			// replaces it.
-			finialize_indexing(2);
+			finalize_indexing(2);
 
 			err = new errorlog(log_path);
-			Assembly ass = Assembly.GetAssembly(this.GetType());
-			this.indexer = new indexer(lang_id, ass.Location);
+			this.indexer = new indexer(lang_id, Assembly.GetAssembly(this.GetType()).Location);
 			_stop = false;
 			begin_indexing();
 		
@@ -260,12 +259,12 @@ namespace Calviria
 		{
 			if (indexer == null || rel_paths == null )
 			{
-				finialize_indexing(0);
+				finalize_indexing(0);
 				return;
 			}
 			else if (rel_paths.Length < 1) 
 			{
-				finialize_indexing(0);
+				finalize_indexing(0);
 				return;
 			}
 			// Past the last file there is nothing to do; the timer stays on until finalizing turns
@@ -276,12 +275,12 @@ namespace Calviria
 			// finished, so the run completes normally.
 			if (_pos == rel_paths.Length-1)
 			{
-				finialize_indexing(1);
+				finalize_indexing(1);
 				return;
 			}
 			if (_stop == true) 
 			{
-				finialize_indexing(0);
+				finalize_indexing(0);
 				return;
 			}
 			// Only one file is indexed at a time; the timer waits while the current worker is
@@ -319,7 +318,7 @@ namespace Calviria
 		/// Reason 1 means all files were handed out, so it waits for the worker to end; 0 and 2
 		/// interrupt it instead.
 		/// </summary>
-		private void finialize_indexing(uint reason)
+		private void finalize_indexing(uint reason)
 		{
 			indexing_timer.Enabled = false;
 			if (thr != null)

@@ -28,21 +28,15 @@ namespace Calviria
 		{
 			// A zero count leaves rank as the empty string.
 			if (documenttokencount < 1) return;
-			double a,b,c,d;
-			a = (double) count;
-			b = 100;
-			c = (double) documenttokencount;
 			// Percentage of the document's tokens; 3 of 200 gives 1.5.
-			d = Convert.ToDouble( a*b/c);
-			rank = d.ToString();
+			rank = ((double) count * 100 / documenttokencount).ToString();
 			// Keeps at most three decimals by cutting, with no rounding: 33.33333 becomes 33.333.
-			// A whole number with no "." comes out as the number written twice, "50" becoming
-			// "5050".
-			string s1 = rank.Substring(rank.LastIndexOf(".")+1);
-			string s2 = rank.Substring(0,rank.LastIndexOf(".") + 1);
-			if (s1.Length > 3)
-				s1 = s1.Substring(0,3);
-			rank = s2 + s1;
+			// A whole number such as "50" has no "." and comes out unchanged.
+			string decimals = rank.Substring(rank.LastIndexOf(".")+1);
+			string whole_part = rank.Substring(0,rank.LastIndexOf(".") + 1);
+			if (decimals.Length > 3)
+				decimals = decimals.Substring(0,3);
+			rank = whole_part + decimals;
 		}
 	}
 }

@@ -201,8 +201,8 @@ make_valid_sys_id(string str)
 		public double //Survey size of a representative UTF-16 bible string.
 		getUTF16stringkbsize(string str)
 			{
-			double length = (double)str.Length;
-			double chunk = (double)16; //UTF-16 characters require 16 bits each.
+			double length = str.Length;
+			double chunk = 16; //UTF-16 characters require 16 bits each.
 			double szbits = length*chunk; //total bits for all the characters in the string.
 				   
 			return szbits/8192;
@@ -218,8 +218,8 @@ make_valid_sys_id(string str)
 		public double //Survey size of a UTF-8 bible string.
 		getUTF8stringkbsize(string str)
 			{
-			double length = (double)str.Length;
-			double chunk = (double)8; //single-byte chars are the base for UTF-8.
+			double length = str.Length;
+			double chunk = 8; //single-byte chars are the base for UTF-8.
 			double szbits = length*chunk; //total bits for all the characters in the string.
 				   
 			return szbits/8192;

@@ -341,7 +341,7 @@ namespace Calviria
 					if(cls[dd] == break_class.CombiningMark)
 					{
 						// A mark after a space is reclassed as Ideographic, and the break before
-						// the space is recomputed with column 12 as the following class.
+						// the space is recomputed with Ideographic as the following class.
 						if(cls[dd-1] == break_class.Space)
 						{
 							cls[dd] = break_class.Ideographic;
@@ -349,7 +349,7 @@ namespace Calviria
 							if(dd > 1)
 							{
 								pb_cls1 = (int)cls[dd-2];
-								pb_cls2 = 12;
+								pb_cls2 = (int)break_class.Ideographic;
 								Sign[] bb = (Sign[])_b_table[pb_cls1];
 								scr_run.Breaks[dd-2] = (bb[pb_cls2] == Sign.Positive) ? Sign.Positive : Sign.Negative;
 							}
@@ -439,7 +439,7 @@ namespace Calviria
 						if(just_match &&(running_total == temp_rev.length))
 						{	
 							System.Console.Out.WriteLine("\tdictionary match reverse override:"+in_script_run.str.Substring(temp_rev.start,temp_rev.length));
-							better.add_word_offest(temp_rev.start,temp_rev.length,temp_rev.in_dict);
+							better.add_word_offset(temp_rev.start,temp_rev.length,temp_rev.in_dict);
 							i_1 = fwo_index+1;
 							i_2++;
 							continue;
@@ -462,7 +462,7 @@ namespace Calviria
 					else 
 						i_1++;
 					
-					better.add_word_offest(temp.start,temp.length,temp.in_dict);
+					better.add_word_offset(temp.start,temp.length,temp.in_dict);
 				}
 			}
 			// The filtered set is used only when it is smaller and not empty.

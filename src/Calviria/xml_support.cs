@@ -75,13 +75,11 @@ namespace Calviria
 			int iRandom;
 			int i=1;
 
-			Random r = random;
-
 			while(i <=iCnt)
 			{
 				// generate a range, get rand
 				iCur = "";
-				iRandom = r.Next(0,16);
+				iRandom = random.Next(0,16);
 				if(9<iRandom && iRandom < 16)
 				{
 					// 55 plus 10 to 15 gives 'A' to 'F'; smaller values are written as the digits
