@@ -206,16 +206,16 @@ namespace Selnorix
             {
                 Stream myStream;
 
-                SaveFileDialog saveFileDialog1 = new SaveFileDialog();
+                SaveFileDialog saveFileDialog = new SaveFileDialog();
 
                 // FilterIndex is 1-based, so 1 preselects the xml filter here.
-                saveFileDialog1.Filter = "xml files (*.xml)|*.xml|All files (*.*)|*.*";
-                saveFileDialog1.FilterIndex = 1;
-                saveFileDialog1.RestoreDirectory = true;
+                saveFileDialog.Filter = "xml files (*.xml)|*.xml|All files (*.*)|*.*";
+                saveFileDialog.FilterIndex = 1;
+                saveFileDialog.RestoreDirectory = true;
 
-                if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+                if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    if ((myStream = saveFileDialog1.OpenFile()) != null)
+                    if ((myStream = saveFileDialog.OpenFile()) != null)
                     {
                         using (myStream)
                         {
@@ -264,19 +264,19 @@ namespace Selnorix
 
                 Stream myStream = null;
                 
-                OpenFileDialog openFileDialog1 = new OpenFileDialog();
-                openFileDialog1.InitialDirectory = "c:\\";
-                openFileDialog1.Filter = "xml files (*.xml)|*.xml|All files (*.*)|*.*";
+                OpenFileDialog openFileDialog = new OpenFileDialog();
+                openFileDialog.InitialDirectory = "c:\\";
+                openFileDialog.Filter = "xml files (*.xml)|*.xml|All files (*.*)|*.*";
                 // 2 preselects "All files (*.*)" in the open dialog.
-                openFileDialog1.FilterIndex = 2;
-                openFileDialog1.RestoreDirectory = true;
+                openFileDialog.FilterIndex = 2;
+                openFileDialog.RestoreDirectory = true;
 
 
-                if (openFileDialog1.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     try
                     {
-                        if ((myStream = openFileDialog1.OpenFile()) != null)
+                        if ((myStream = openFileDialog.OpenFile()) != null)
                         {
                             using (myStream)
                             {
