@@ -8,6 +8,18 @@ namespace Selnorix
         public abstract TabPage MainPanel { get; }
         public abstract TableLayoutPanel PropertiesPanel { get; }
         public abstract XmlElement CreateXmlConfiguration(XmlDocument xmlDocument);
+
+        /// <summary>
+        /// Disposes MainPanel. Mono's TabControl keeps the index of a removed selected page but
+        /// leaves the page that then has it hidden, so that page is shown.
+        /// </summary>
+        protected void DisposeMainPanel()
+        {
+            TabControl mainTabControl = MainPanel.Parent as TabControl;
+            MainPanel.Dispose();
+            if (mainTabControl != null && mainTabControl.SelectedTab != null)
+                mainTabControl.SelectedTab.Show();
+        }
     }
 
     class ModbusTcpServerController : SelnorixNode

@@ -34,12 +34,7 @@ namespace Selnorix
             if (null != channel)
             {
                 channel.Disconnect();
-                // Mono's TabControl keeps the index of a removed selected page but leaves the page
-                // that then has it hidden, so that page is shown.
-                TabControl mainTabControl = mainPanel.Parent as TabControl;
-                mainPanel.Dispose();
-                if (mainTabControl != null && mainTabControl.SelectedTab != null)
-                    mainTabControl.SelectedTab.Show();
+                DisposeMainPanel();
                 propertiesPanel.Dispose();
 
                 popUpMenu.Dispose();
